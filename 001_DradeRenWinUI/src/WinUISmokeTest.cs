@@ -1,4 +1,3 @@
-using DradeRen.Core.Services;
 using DradeRen.WinUI.Pages;
 using System.Globalization;
 using System.IO;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.UI.Xaml.Controls;
-using DradeRen.WinUI.Services;
 using DradeRen.WinUI.ViewModels;
 namespace DradeRen.WinUI.Pages;
 public sealed partial class MigrationEvidencePage : Page

@@ -1,0 +1,2 @@
+namespace DradeRen.Core.Tests;
+public class Placeholder { [Xunit.Fact] public void Runs() { } }
