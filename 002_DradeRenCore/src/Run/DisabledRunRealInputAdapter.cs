@@ -49,10 +49,10 @@ public sealed class DisabledRunRealInputAdapter : IRunRealInputAdapter
         };
 
         return new RunRealInputAdapterResult(
-            isSuccess: false,
-            realInputAttempted: false,
+            canSendRealInput: false,
+            realInputSent: false,
             plannedStepCount: plannedStepCount,
-            dispatchedStepCount: 0,
+            executedStepCount: 0,
             adapterName: AdapterName,
             message: message,
             logEntries: logEntries,

@@ -53,24 +53,24 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
         // The start, real-input and Win32-adapter flags are constant here, so an evaluation that
         // passes still never enables input.
         return new RunDryRunActionMapEvidence(
-            CanReviewActionMap: canReviewActionMap,
-            WinUiStartCommandCanExecute: false,
-            WinUiRealInputMustRemainDisabled: true,
-            GuardedWin32AdapterMustRemainDisabled: true,
-            DryRunReady: dryRunReady,
-            DryRunStepCount: dryRun?.Steps.Count ?? 0,
-            MappedActionCount: items.Count,
-            MouseActionCount: items.Count(item => item.RequiresMouse),
-            KeyboardActionCount: items.Count(item => item.RequiresKeyboard),
-            BoundedActionCount: boundedActionCount,
-            HasWindowTargetBounds: hasWindowTargetBounds,
-            HasBlockingStep: hasBlockingStep,
-            HasStopBeforeInput: hasStopBeforeInput,
-            Items: items,
-            SummaryLines: summaryLines,
-            Message: message,
-            EvidenceId: evidenceId,
-            StopReason: stopReason);
+            canReviewActionMap: canReviewActionMap,
+            winUiStartCommandCanExecute: false,
+            winUiRealInputMustRemainDisabled: true,
+            guardedWin32AdapterMustRemainDisabled: true,
+            dryRunReady: dryRunReady,
+            dryRunStepCount: dryRun?.Steps.Count ?? 0,
+            mappedActionCount: items.Count,
+            mouseActionCount: items.Count(item => item.RequiresMouse),
+            keyboardActionCount: items.Count(item => item.RequiresKeyboard),
+            boundedActionCount: boundedActionCount,
+            hasWindowTargetBounds: hasWindowTargetBounds,
+            hasBlockingStep: hasBlockingStep,
+            hasStopBeforeInput: hasStopBeforeInput,
+            items: items,
+            summaryLines: summaryLines,
+            message: message,
+            evidenceId: evidenceId,
+            stopReason: stopReason);
     }
 
     private static IReadOnlyList<RunDryRunActionMapItem> BuildItems(LineDryRunResult dryRun)
@@ -107,18 +107,18 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
                 : $"dry-run-step-{step.Status.ToString().ToLower(CultureInfo.InvariantCulture)}";
 
             items.Add(new RunDryRunActionMapItem(
-                Order: step.Order,
-                DryRunActionName: step.ActionName,
-                ActionKind: descriptor.ActionKind,
-                TargetKind: descriptor.TargetKind,
-                TargetSummary: targetSummary,
-                TargetBounds: bounds,
-                RequiresMouse: descriptor.RequiresMouse,
-                RequiresKeyboard: descriptor.RequiresKeyboard,
-                RealInputEnabled: false,
-                ReviewStatus: "ReviewOnly",
-                EvidenceId: evidenceId,
-                StopReason: stopReason));
+                order: step.Order,
+                dryRunActionName: step.ActionName,
+                actionKind: descriptor.ActionKind,
+                targetKind: descriptor.TargetKind,
+                targetSummary: targetSummary,
+                targetBounds: bounds,
+                requiresMouse: descriptor.RequiresMouse,
+                requiresKeyboard: descriptor.RequiresKeyboard,
+                realInputEnabled: false,
+                safetyMode: "ReviewOnly",
+                evidenceId: evidenceId,
+                stopReason: stopReason));
         }
 
         return items;

@@ -60,23 +60,23 @@ public sealed class RunDryRunActionRehearsalService : IRunDryRunActionRehearsalS
             : $"Dry-run action rehearsal is blocked: {stopReason}.";
 
         return new RunDryRunActionRehearsalEvidence(
-            ReadyForDryRunActionRehearsal: readyForDryRunActionRehearsal,
-            RehearsalOnly: false,
-            WinUiRealInputMustRemainDisabled: true,
-            GuardedWin32AdapterMustRemainDisabled: true,
-            ActionMapReady: actionMapReady,
-            ActionMapEvidenceId: actionMap?.EvidenceId ?? string.Empty,
-            WindowBoundsEvidenceId: windowBoundsEvidence?.EvidenceId ?? string.Empty,
-            StepCount: steps.Count,
-            ExecutableStepCount: executableStepCount,
-            MouseStepCount: mouseStepCount,
-            MouseTargetPointCount: mouseTargetPointCount,
-            KeyboardStepCount: steps.Count(step => step.RequiresKeyboard),
-            Steps: steps,
-            SummaryLines: summaryLines,
-            Message: message,
-            EvidenceId: evidenceId,
-            StopReason: stopReason);
+            canExecuteRehearsal: readyForDryRunActionRehearsal,
+            winUiStartCommandCanExecute: false,
+            winUiRealInputMustRemainDisabled: true,
+            guardedWin32AdapterMustRemainDisabled: true,
+            actionMapReady: actionMapReady,
+            actionMapEvidenceId: actionMap?.EvidenceId ?? string.Empty,
+            windowBoundsEvidenceId: windowBoundsEvidence?.EvidenceId ?? string.Empty,
+            plannedStepCount: steps.Count,
+            executableStepCount: executableStepCount,
+            mouseStepCount: mouseStepCount,
+            mouseTargetPointCount: mouseTargetPointCount,
+            keyboardStepCount: steps.Count(step => step.RequiresKeyboard),
+            steps: steps,
+            summaryLines: summaryLines,
+            message: message,
+            evidenceId: evidenceId,
+            stopReason: stopReason);
     }
 
     private static IReadOnlyList<RunDryRunActionRehearsalStep> BuildSteps(

@@ -253,7 +253,7 @@ public sealed class RunRealExecutionService : IRunRealExecutionService
                 "Evaluate real execution contract",
                 message,
                 evidenceId,
-                StopReason: stopReason),
+                stopReason: stopReason),
         };
 
         if (inputAdapterResult is not null)
