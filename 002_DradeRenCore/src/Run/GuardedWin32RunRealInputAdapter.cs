@@ -321,9 +321,8 @@ public sealed class GuardedWin32RunRealInputAdapter : IRunRealInputAdapter
             SourceName,
             step.OperationKind,
             stepResult.Message,
-            windowSummary: string.Empty,
             targetSummary: step.TargetSummary,
-            targetBounds: step.TargetBounds,
+            bounds: step.TargetBounds,
             stopReason: stopReason);
     }
 }
