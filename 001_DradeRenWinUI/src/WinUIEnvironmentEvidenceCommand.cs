@@ -259,12 +259,11 @@ internal static class WinUIEnvironmentEvidenceCommand
             existingCases,
             observation,
             markWinUiRouteSmoke);
-        // Evaluated with official smoke not required and the capture input gate not closed; the
-        // booleans pass through to Evaluate as written.
+        // Evaluated with neither the capture gate nor the input gate requested.
         EnvironmentSmokeMatrixEvidence evidence = matrix.Evaluate(
             prefilledCases,
-            officialSmokeRequired: false,
-            captureInputGateClosed: false);
+            captureGateRequested: false,
+            inputGateRequested: false);
         EnvironmentSmokeMatrixEvidenceFileResult saveResult = fileService.Save(
             evidence,
             resolvedDirectory,
