@@ -339,13 +339,13 @@ public sealed partial class RobotSettingsPage : Page
 
         return failures.Count == 0
             ? new WinUISmokeSurfaceResult(
-                Passed: true,
-                Checks: checks,
-                FailureReason: null)
+                passed: true,
+                checkCount: checks,
+                failure: null)
             : new WinUISmokeSurfaceResult(
-                Passed: false,
-                Checks: checks,
-                FailureReason: string.Join("; ", failures));
+                passed: false,
+                checkCount: checks,
+                failure: string.Join("; ", failures));
 
         void AssertInfoBarTitleContains(
             string name,
