@@ -1,0 +1,8 @@
+namespace DradeRen.Core.Licensing;
+
+public enum AgtLicenseMode
+{
+    Trial,
+    Activated,
+    Blocked
+}

@@ -1,2 +1,0 @@
-namespace DradeRen.Core.Tests;
-public class Placeholder { [Xunit.Fact] public void Runs() { } }
