@@ -69,13 +69,13 @@ internal sealed class DiagnosticsPageViewModel
         currentLogEntries = BuildProbeLogEntries(result);
 
         return new DiagnosticsPageState(
-            StatusTitle: result.IsAllowed ? "Core call succeeded" : "Core call blocked",
-            StatusSeverity: result.IsAllowed ? InfoBarSeverity.Success : InfoBarSeverity.Warning,
-            ActionName: result.ActionName,
-            DiagnosticMessage: result.DiagnosticMessage,
+            ProbeSummary: result.IsAllowed ? "Core call succeeded" : "Core call blocked",
+            ProbeInfoBarSeverity: result.IsAllowed ? InfoBarSeverity.Success : InfoBarSeverity.Warning,
+            ProbeInfoBarTitle: result.ActionName,
+            ProbeInfoBarMessage: result.DiagnosticMessage,
             TargetPoint: result.TargetPoint.ToString(),
             DesktopBounds: result.DesktopBounds.ToString(),
-            OperatorMachineEvidenceSummary: FormatGate2StrictEvidenceDiagnostics(operatorMachineEvidenceStatus),
+            Gate2DiagnosticsSummary: FormatGate2StrictEvidenceDiagnostics(operatorMachineEvidenceStatus),
             ExportState: RefreshExportPreview(exportFormat));
     }
 
@@ -91,13 +91,13 @@ internal sealed class DiagnosticsPageViewModel
             title: "Diagnostics");
 
         return new DiagnosticsExportState(
-            Content: CurrentExportResult.Content,
-            Summary: FormatExportSummary(CurrentExportResult),
-            IsEnabled: CurrentExportResult.IsSuccess,
+            PreviewText: CurrentExportResult.Content,
+            ExportSummary: FormatExportSummary(CurrentExportResult),
+            CanCopy: CurrentExportResult.IsSuccess,
             CanSave: CurrentExportResult.IsSuccess,
-            BannerSeverity: CurrentExportResult.IsSuccess ? InfoBarSeverity.Success : InfoBarSeverity.Warning,
-            BannerTitle: CurrentExportResult.IsSuccess ? "Export ready" : "Export unavailable",
-            BannerMessage: CurrentExportResult.Message);
+            ExportInfoBarSeverity: CurrentExportResult.IsSuccess ? InfoBarSeverity.Success : InfoBarSeverity.Warning,
+            ExportInfoBarTitle: CurrentExportResult.IsSuccess ? "Export ready" : "Export unavailable",
+            ExportInfoBarMessage: CurrentExportResult.Message);
     }
 
     public DiagnosticsExportCommandResult SaveExport(string directoryPath)
@@ -107,10 +107,10 @@ internal sealed class DiagnosticsPageViewModel
         if (!HasExportContent || CurrentExportResult is null)
         {
             return new DiagnosticsExportCommandResult(
-                Status: "Save blocked",
-                BannerMessage: "No export content is available.",
-                BannerSeverity: InfoBarSeverity.Warning,
-                Summary: CurrentExportResult is null ? "No export content is available." : FormatExportSummary(CurrentExportResult),
+                Title: "Save blocked",
+                Message: "No export content is available.",
+                Severity: InfoBarSeverity.Warning,
+                ExportSummary: CurrentExportResult is null ? "No export content is available." : FormatExportSummary(CurrentExportResult),
                 IsSuccess: false);
         }
 
@@ -120,12 +120,12 @@ internal sealed class DiagnosticsPageViewModel
             overwriteExisting: true);
 
         return new DiagnosticsExportCommandResult(
-            Status: saveResult.IsSuccess ? "Saved" : "Save blocked",
-            BannerMessage: saveResult.IsSuccess
+            Title: saveResult.IsSuccess ? "Saved" : "Save blocked",
+            Message: saveResult.IsSuccess
                 ? $"{saveResult.FileName} ({saveResult.BytesWritten} byte(s))"
                 : $"{saveResult.Message} [{saveResult.StopReason}]",
-            BannerSeverity: saveResult.IsSuccess ? InfoBarSeverity.Success : InfoBarSeverity.Warning,
-            Summary: FormatExportSummary(CurrentExportResult, saveResult),
+            Severity: saveResult.IsSuccess ? InfoBarSeverity.Success : InfoBarSeverity.Warning,
+            ExportSummary: FormatExportSummary(CurrentExportResult, saveResult),
             IsSuccess: saveResult.IsSuccess);
     }
 
@@ -137,15 +137,15 @@ internal sealed class DiagnosticsPageViewModel
         return new[]
         {
             new ActionLogEntry(
-                Timestamp: timestamp,
-                Level: result.IsAllowed ? ActionLogLevel.Information : ActionLogLevel.Warning,
-                Category: "Diagnostics",
-                Action: result.ActionName,
-                Message: result.DiagnosticMessage,
-                EvidenceId: $"diagnostics-probe-{timestamp:yyyyMMddHHmmss}",
-                RelatedTarget: result.TargetPoint.ToString(),
-                RelatedRegion: result.DesktopBounds,
-                StopReason: result.IsAllowed ? string.Empty : "diagnostics-probe-blocked")
+                timestamp: timestamp,
+                level: result.IsAllowed ? ActionLogLevel.Information : ActionLogLevel.Warning,
+                source: "Diagnostics",
+                actionName: result.ActionName,
+                message: result.DiagnosticMessage,
+                evidenceId: $"diagnostics-probe-{timestamp:yyyyMMddHHmmss}",
+                targetSummary: result.TargetPoint.ToString(),
+                bounds: result.DesktopBounds,
+                stopReason: result.IsAllowed ? string.Empty : "diagnostics-probe-blocked")
         };
     }
 

@@ -1,0 +1,9 @@
+namespace DradeRen.Core.Automation;
+
+public enum AutomationActionStatus
+{
+    Succeeded,
+    Skipped,
+    Blocked,
+    Failed
+}

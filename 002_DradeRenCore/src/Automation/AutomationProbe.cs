@@ -1,0 +1,96 @@
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace DradeRen.Core.Automation;
+
+/// <summary>
+/// Probes the Windows desktop for a mouse move without moving the mouse: the point must lie on the
+/// virtual desktop, and the top-level window under it is named in the result.
+/// </summary>
+public sealed class AutomationProbe : IAutomationProbe
+{
+    private const string MouseMoveActionName = "MouseMove";
+    private const uint GaRoot = 2;
+
+    private readonly IDesktopBoundsProvider desktopBoundsProvider = new Win32DesktopBoundsProvider();
+
+    public AutomationProbeResult CheckMouseMove(AutomationPoint targetPoint, AutomationBounds? desktopBounds = null)
+    {
+        AutomationBounds bounds = desktopBounds ?? desktopBoundsProvider.GetVirtualDesktopBounds();
+        if (!bounds.IsValid)
+        {
+            return new AutomationProbeResult(
+                false,
+                MouseMoveActionName,
+                targetPoint,
+                bounds,
+                null,
+                "Desktop bounds are unavailable, so a mouse move cannot be checked. No input was sent.");
+        }
+
+        if (!bounds.Contains(targetPoint))
+        {
+            return new AutomationProbeResult(
+                false,
+                MouseMoveActionName,
+                targetPoint,
+                bounds,
+                null,
+                $"Mouse move to {targetPoint} is outside the desktop bounds {bounds}. No input was sent.");
+        }
+
+        string windowTitle = GetTopLevelWindowTitle(targetPoint);
+        string windowText = string.IsNullOrWhiteSpace(windowTitle) ? "no titled window" : "window \"" + windowTitle + "\"";
+        return new AutomationProbeResult(
+            true,
+            MouseMoveActionName,
+            targetPoint,
+            bounds,
+            windowTitle,
+            $"Mouse move to {targetPoint} is inside the desktop bounds {bounds} over {windowText}. No input was sent.");
+    }
+
+    private static string GetTopLevelWindowTitle(AutomationPoint point)
+    {
+        nint window = WindowFromPoint(new NativePoint { X = point.X, Y = point.Y });
+        if (window == nint.Zero)
+        {
+            return string.Empty;
+        }
+
+        nint root = GetAncestor(window, GaRoot);
+        if (root != nint.Zero)
+        {
+            window = root;
+        }
+
+        int length = GetWindowTextLength(window);
+        if (length <= 0)
+        {
+            return string.Empty;
+        }
+
+        var builder = new StringBuilder(length + 1);
+        GetWindowText(window, builder, builder.Capacity);
+        return builder.ToString();
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct NativePoint
+    {
+        public int X;
+        public int Y;
+    }
+
+    [DllImport("user32.dll")]
+    private static extern nint WindowFromPoint(NativePoint point);
+
+    [DllImport("user32.dll")]
+    private static extern nint GetAncestor(nint hWnd, uint gaFlags);
+
+    [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern int GetWindowTextLength(nint hWnd);
+
+    [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern int GetWindowText(nint hWnd, StringBuilder text, int maxCount);
+}

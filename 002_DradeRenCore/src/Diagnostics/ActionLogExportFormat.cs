@@ -1,0 +1,7 @@
+namespace DradeRen.Core.Diagnostics;
+
+public enum ActionLogExportFormat
+{
+    Csv,
+    Tsv
+}

@@ -1,0 +1,11 @@
+namespace DradeRen.Core.Diagnostics;
+
+public enum ActionLogLevel
+{
+    Trace,
+    Information,
+    Ready,
+    Warning,
+    Blocked,
+    Error
+}
