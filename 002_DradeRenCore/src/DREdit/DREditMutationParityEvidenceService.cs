@@ -123,7 +123,7 @@ public sealed class DREditMutationParityEvidenceService : IDREditMutationParityE
         DREditSampleEvidence proposedEvidence = sampleEvidenceService.BuildEvidenceFromBytes(
             proposed,
             originalEvidence.SourcePath,
-            explicitUserSelection: false);
+            usedLastGood: false);
         if (!proposedEvidence.IsSuccess)
         {
             return CreateEvidence(

@@ -237,7 +237,7 @@ public sealed class DREditProductionSaveEnablementService : IDREditProductionSav
 
         return new DREditProductionSaveEnablementEvidence(
             canEnableProductionSave,
-            IsSuccess: true,
+            winUiSaveCommandMustRemainDisabledUntilCutover: true,
             message,
             representativeReport?.EvidenceId ?? string.Empty,
             mutationParity?.EvidenceId ?? string.Empty,

@@ -404,12 +404,12 @@ namespace DradeRen.Core.DREdit
                     slotName: slotName,
                     width: width,
                     height: height,
-                    rgbByteLength: 0,
+                    rgbByteCount: 0,
                     hasImage: false,
-                    isValid: true,
-                    validationCode: "empty",
-                    validationMessage: "Legacy slot has no image.",
-                    pixelBytes: null));
+                    isKnownSlot: true,
+                    status: "empty",
+                    message: "Legacy slot has no image.",
+                    rgbBytes: null));
                 return true;
             }
 
@@ -455,12 +455,12 @@ namespace DradeRen.Core.DREdit
                 slotName: slotName,
                 width: width,
                 height: height,
-                rgbByteLength: (int)rgbByteLength,
+                rgbByteCount: (int)rgbByteLength,
                 hasImage: true,
-                isValid: true,
-                validationCode: "image",
-                validationMessage: "Legacy RGB sample image metadata is valid.",
-                pixelBytes: pixels));
+                isKnownSlot: true,
+                status: "image",
+                message: "Legacy RGB sample image metadata is valid.",
+                rgbBytes: pixels));
 
             return true;
         }

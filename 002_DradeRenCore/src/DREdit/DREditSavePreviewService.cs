@@ -129,8 +129,8 @@ public sealed class DREditSavePreviewService : IDREditSavePreviewService
         // point.
         DREditSampleEvidence proposedEvidence = sampleEvidenceService.BuildEvidenceFromBytes(
             effectiveProposedBytes,
-            path: resolvedDestinationPath,
-            forceCompressed: false);
+            sourcePath: resolvedDestinationPath,
+            usedLastGood: false);
 
         if (!proposedEvidence.IsSuccess)
         {
@@ -269,11 +269,11 @@ public sealed class DREditSavePreviewService : IDREditSavePreviewService
             changedByteCount++;
             MarkDifference(index, ref firstDifferenceOffset, ref lastDifferenceOffset);
             AddPreviewEntry(previewEntries, new DREditSaveDiffEntry(
-                Offset: index,
-                OriginalValue: originalByte,
-                ProposedValue: proposedByte,
-                OriginalPresent: true,
-                ProposedPresent: true));
+                offset: index,
+                originalByte: originalByte,
+                proposedByte: proposedByte,
+                hasOriginalByte: true,
+                hasProposedByte: true));
         }
 
         int addedByteCount = 0;
@@ -287,11 +287,11 @@ public sealed class DREditSavePreviewService : IDREditSavePreviewService
             {
                 MarkDifference(offset, ref firstDifferenceOffset, ref lastDifferenceOffset);
                 AddPreviewEntry(previewEntries, new DREditSaveDiffEntry(
-                    Offset: offset,
-                    OriginalValue: 0,
-                    ProposedValue: proposed[offset],
-                    OriginalPresent: false,
-                    ProposedPresent: true));
+                    offset: offset,
+                    originalByte: 0,
+                    proposedByte: proposed[offset],
+                    hasOriginalByte: false,
+                    hasProposedByte: true));
             }
         }
         else if (original.Length > proposed.Length)
@@ -303,11 +303,11 @@ public sealed class DREditSavePreviewService : IDREditSavePreviewService
             {
                 MarkDifference(offset, ref firstDifferenceOffset, ref lastDifferenceOffset);
                 AddPreviewEntry(previewEntries, new DREditSaveDiffEntry(
-                    Offset: offset,
-                    OriginalValue: original[offset],
-                    ProposedValue: 0,
-                    OriginalPresent: true,
-                    ProposedPresent: false));
+                    offset: offset,
+                    originalByte: original[offset],
+                    proposedByte: 0,
+                    hasOriginalByte: true,
+                    hasProposedByte: false));
             }
         }
 

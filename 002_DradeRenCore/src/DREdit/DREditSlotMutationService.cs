@@ -269,7 +269,7 @@ public sealed class DREditSlotMutationService : IDREditSlotMutationService
         DREditSampleEvidence proposedEvidence = sampleEvidenceService.BuildEvidenceFromBytes(
             proposedBytes,
             evidence.SourcePath,
-            rehearsalMode: false);
+            usedLastGood: false);
         if (!proposedEvidence.IsSuccess)
         {
             return CreateResult(

@@ -1,0 +1,6 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditControlledSaveService
+{
+    DREditControlledSaveResult Save(DREditControlledSaveRequest request);
+}

@@ -1,0 +1,10 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditLegacyOpenSampleComparisonService
+{
+    DREditLegacyOpenSampleComparison Compare(
+        DREditSampleEvidence? evidence,
+        string settingsRootPath = "",
+        string workModeCode = "",
+        int sampleIndex = 1);
+}

@@ -1,0 +1,6 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditSaveCutoverApprovalService
+{
+    DREditSaveCutoverApprovalEvidence Evaluate(DREditSaveCutoverApprovalRequest request);
+}

@@ -1,0 +1,6 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditSaveCutoverApprovalUiStateService
+{
+    DREditSaveCutoverApprovalUiState Evaluate(DREditSaveCutoverApprovalUiRequest request);
+}

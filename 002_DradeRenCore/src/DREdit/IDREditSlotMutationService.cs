@@ -1,0 +1,6 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditSlotMutationService
+{
+    DREditSlotMutationResult Mutate(DREditSlotMutationRequest request);
+}

@@ -1,0 +1,6 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditTestOnlyRehearsalService
+{
+    DREditTestOnlyRehearsalEvidence Run(DREditTestOnlyRehearsalRequest request);
+}

@@ -1,0 +1,6 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditWinUiSafetyStateService
+{
+    DREditWinUiSafetyState Evaluate(DREditWinUiSafetyStateRequest request);
+}
