@@ -196,7 +196,7 @@ public sealed partial class DREditPage : Page
             currentEvidence,
             currentProposedBytes,
             SaveConfirmationTextBox.Text,
-            ExecuteWrite: false));
+            executeWrite: false));
         currentDryRunSaveResult = result;
         // New dry-run evidence makes earlier cutover approvals stale, so the operator has to
         // review them again.
@@ -248,23 +248,23 @@ public sealed partial class DREditPage : Page
 
     private void ProposeInvertButton_Click(object sender, RoutedEventArgs e)
     {
-        ProposeSlotMutation(DREditSlotMutationOperation.Invert);
+        ProposeSlotMutation(DREditSlotMutationOperation.InvertRgb);
     }
 
     private void FillBlackButton_Click(object sender, RoutedEventArgs e)
     {
-        ProposeSlotMutation(DREditSlotMutationOperation.Fill, 0, 0, 0);
+        ProposeSlotMutation(DREditSlotMutationOperation.FillRgb, 0, 0, 0);
     }
 
     private void FillWhiteButton_Click(object sender, RoutedEventArgs e)
     {
-        ProposeSlotMutation(DREditSlotMutationOperation.Fill, 255, 255, 255);
+        ProposeSlotMutation(DREditSlotMutationOperation.FillRgb, 255, 255, 255);
     }
 
     private void FillBlueButton_Click(object sender, RoutedEventArgs e)
     {
         // This fill uses the RGB triple 0x00, 0x78, 0xD4 as its blue.
-        ProposeSlotMutation(DREditSlotMutationOperation.Fill, 0x00, 0x78, 0xD4);
+        ProposeSlotMutation(DREditSlotMutationOperation.FillRgb, 0x00, 0x78, 0xD4);
     }
 
     private void ImportRgbButton_Click(object sender, RoutedEventArgs e)
@@ -300,7 +300,7 @@ public sealed partial class DREditPage : Page
         // The import is sized to the selected slot's own dimensions. The mutation service receives
         // the target width and height, not sizes taken from the hex input.
         ProposeSlotMutation(
-            DREditSlotMutationOperation.ImportRgbBytes,
+            DREditSlotMutationOperation.ImportRgb,
             importRgbBytes: importRgbBytes,
             importWidth: selectedPreviewSlot.Slot.Width,
             importHeight: selectedPreviewSlot.Slot.Height);
@@ -317,7 +317,7 @@ public sealed partial class DREditPage : Page
         };
         WinRT.Interop.InitializeWithWindow.Initialize(
             picker,
-            WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindowInstance));
+            WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindow));
 
         var file = await picker.PickSingleFileAsync();
         // A null result means the user cancelled. Evidence derived from any previous mutation is
@@ -382,8 +382,8 @@ public sealed partial class DREditPage : Page
         // Decoded BMP bytes are applied at the selected slot's size, not the BMP's own width and
         // height.
         ProposeSlotMutation(
-            DREditSlotMutationOperation.ImportRgbBytes,
-            importRgbBytes: importResult.RgbBytes,
+            DREditSlotMutationOperation.ImportRgb,
+            importRgbBytes: importResult.RgbBytes.ToArray(),
             importWidth: selectedPreviewSlot.Slot.Width,
             importHeight: selectedPreviewSlot.Slot.Height);
     }
@@ -747,7 +747,10 @@ public sealed partial class DREditPage : Page
                 currentProductionSaveEnablementEvidence,
                 result,
                 currentTestOnlyRehearsalEvidence,
-                currentDryRunSaveResult));
+                currentDryRunSaveResult,
+                productionWritesDisabled: true,
+                realInputDisabled: true,
+                winUiSaveCommandReportedEnabled: ProductionSaveButton?.IsEnabled == true));
             currentWinUiSafetyState = safetyState;
             SaveCutoverApprovalSummaryText.Text =
                 FormatSaveCutoverApprovalUiState(result)

@@ -41,7 +41,7 @@ public sealed class DREditWinUiSafetyStateService : IDREditWinUiSafetyStateServi
                                       !rehearsal.ProductionWriteCommandCanExecute;
         // A dry run only counts if it stopped with the dry-run reason and reports no backup, no
         // destination write, no last-good update and zero bytes written.
-        var dryRunNoWritePassed = dryRun?.IsSuccess == true &&
+        var dryRunNoWritePassed = dryRun?.IsSuccess == false &&
                                   dryRun.StopReason == DryRunStopReason &&
                                   !dryRun.BackupCreated &&
                                   !dryRun.DestinationWritten &&

@@ -1,0 +1,6 @@
+namespace DradeRen.Core.DREdit;
+
+public interface IDREditImageImportService
+{
+    DREditImageImportResult ParseBmp(byte[] bytes, string sourcePath);
+}
