@@ -584,7 +584,7 @@ public sealed class WinUiMigrationMainlineReadinessStatusService : IWinUiMigrati
             gate2Ready: false,
             gate2ArchiveReady: false,
             gate8FormalCutoverReady: false,
-            gate8FormalCutoverApprovalReady: false,
+            gate8ApprovalReady: false,
             gate8FinalReviewerSignoffArchived: false,
             formalCutoverAllowed: false,
             finalAuditReady: false,

@@ -1,0 +1,9 @@
+namespace DradeRen.Core.Migration;
+
+/// <summary>
+/// Lists the open evidence gaps of a migration evidence manifest.
+/// </summary>
+public interface IWinUiMigrationEvidenceGapReportService
+{
+    WinUiMigrationEvidenceGapReport Evaluate(WinUiMigrationEvidenceManifest? manifest);
+}
