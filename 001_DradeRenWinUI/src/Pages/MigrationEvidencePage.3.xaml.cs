@@ -145,7 +145,7 @@ public sealed partial class MigrationEvidencePage : Page
     {
         // Every item is sent as required. A check box in the indeterminate state (null) counts as
         // not satisfied.
-        return new MigrationEvidenceInputItem(key, required: true, satisfiedCheckBox.IsChecked == true, evidencePathTextBox.Text, evidenceIdTextBox.Text, noteTextBox.Text);
+        return new MigrationEvidenceInputItem(key, Required: true, satisfiedCheckBox.IsChecked == true, evidencePathTextBox.Text, evidenceIdTextBox.Text, noteTextBox.Text);
     }
     private MigrationCutoverSwitchPlanInput GetSwitchPlanInput()
     {

@@ -499,7 +499,7 @@ internal sealed class MigrationEvidencePageViewModel
             switchPlan,
             fieldAcceptancePackageResult,
             fieldEvidencePlanImportAuditResult,
-            productionCutoverImplementationApproved: false));
+            winUiProductionCutoverCommandReportedEnabled: false));
         var masterGateResult = cutoverMasterGateEvidenceFileService.Save(
             masterGate,
             directoryPath,
@@ -1005,11 +1005,11 @@ internal sealed class MigrationEvidencePageViewModel
         var input = switchPlanInput ?? MigrationCutoverSwitchPlanInput.Empty;
         var safetyReview = safetyReviewService.Evaluate(new WinUiMigrationCutoverSafetyReviewRequest(
             manifest,
-            productionCutoverCommandCanExecute: false));
+            winUiProductionCutoverCommandReportedEnabled: false));
         var manualApprovalReview = manualApprovalReviewService.Evaluate(new WinUiMigrationManualApprovalReviewRequest(
             manifest,
             safetyReview,
-            productionCutoverCommandCanExecute: false));
+            winUiProductionCutoverCommandReportedEnabled: false));
         var switchPlan = switchPlanService.Evaluate(new WinUiMigrationProductionCutoverSwitchPlanRequest(
             manifest,
             safetyReview,
@@ -1020,7 +1020,7 @@ internal sealed class MigrationEvidencePageViewModel
             input.RollbackRunbookPath,
             input.RollbackCommandReviewed,
             input.OperatorConfirmation,
-            productionCutoverCommandCanExecute: false));
+            winUiProductionCutoverCommandReportedEnabled: false));
         return (safetyReview, manualApprovalReview, switchPlan);
     }
 
@@ -1061,7 +1061,7 @@ internal sealed class MigrationEvidencePageViewModel
             switchPlan,
             fieldAcceptancePackageResult,
             fieldEvidenceCollectionPlanImportAuditFileResult,
-            productionCutoverImplementationApproved: false));
+            winUiProductionCutoverCommandReportedEnabled: false));
         return new MigrationEvidencePageState(
             manifest,
             safetyReview,
