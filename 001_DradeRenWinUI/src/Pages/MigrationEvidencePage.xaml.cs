@@ -21,6 +21,8 @@ public sealed partial class MigrationEvidencePage : Page
     public MigrationEvidencePage()
     {
         InitializeComponent();
+        JoinEvidenceLayout();
+        AttachEvidenceLayoutHandlers();
         // The directory boxes are seeded from view-model defaults before any state is applied, so
         // every Save and Load button starts with a usable path.
         EvidenceDirectoryTextBox.Text = viewModel.DefaultEvidenceDirectory;
