@@ -995,7 +995,7 @@ internal sealed class MigrationEvidencePageViewModel
     }
 
     /// <summary>
-    /// The three reviews are always evaluated in this order, and productionCutoverCommandCanExecute
+    /// The three reviews are always evaluated in this order, and winUiProductionCutoverCommandReportedEnabled
     /// is always false in every request. A null input is treated as Empty.
     /// </summary>
     private (WinUiMigrationCutoverSafetyReview SafetyReview, WinUiMigrationManualApprovalReview ManualApprovalReview, WinUiMigrationProductionCutoverSwitchPlan SwitchPlan) EvaluateReviews(
