@@ -119,7 +119,7 @@ public sealed class RunPilotReadinessService
         // allows the evidence to go to review.
         return new RunPilotReadinessEvidence(
             readyForPilotEvidenceReview,
-            canExecuteRealInput: false,
+            winUiStartCommandCanExecute: false,
             winUiRealInputMustRemainDisabled: true,
             inputCutoverApproved,
             lineCaptureGateReady,

@@ -147,13 +147,13 @@ public sealed class RunProductionCutoverReadinessEvidenceFileService
 
             return new RunProductionCutoverReadinessEvidenceFileResult(
                 isSuccess: true,
-                directoryCreated: directoryCreated,
+                createdDirectory: directoryCreated,
                 directoryPath: directoryPath,
                 summaryPath: summaryPath,
                 reviewPath: reviewPath,
-                totalBytes: GetTotalBytes(summaryPath, reviewPath),
-                loadedEvidence: evidence,
-                loadedEvidenceId: evidence.EvidenceId,
+                bytesWritten: GetTotalBytes(summaryPath, reviewPath),
+                evidence: evidence,
+                evidenceId: evidence.EvidenceId,
                 message: "Production cutover readiness evidence files were saved.",
                 stopReason: string.Empty);
         }
@@ -286,13 +286,13 @@ public sealed class RunProductionCutoverReadinessEvidenceFileService
 
             return new RunProductionCutoverReadinessEvidenceFileResult(
                 isSuccess: true,
-                directoryCreated: false,
+                createdDirectory: false,
                 directoryPath: directoryPath,
                 summaryPath: summaryPath,
                 reviewPath: reviewPath,
-                totalBytes: GetTotalBytes(summaryPath, reviewPath),
-                loadedEvidence: parsedEvidence,
-                loadedEvidenceId: parsedEvidence.EvidenceId,
+                bytesWritten: GetTotalBytes(summaryPath, reviewPath),
+                evidence: parsedEvidence,
+                evidenceId: parsedEvidence.EvidenceId,
                 message: "Production cutover readiness evidence files were loaded.",
                 stopReason: string.Empty);
         }
@@ -817,13 +817,13 @@ public sealed class RunProductionCutoverReadinessEvidenceFileService
     {
         return new RunProductionCutoverReadinessEvidenceFileResult(
             isSuccess: false,
-            directoryCreated: false,
+            createdDirectory: false,
             directoryPath: directoryPath,
             summaryPath: summaryPath,
             reviewPath: reviewPath,
-            totalBytes: GetTotalBytes(summaryPath, reviewPath),
-            loadedEvidence: null,
-            loadedEvidenceId: string.Empty,
+            bytesWritten: GetTotalBytes(summaryPath, reviewPath),
+            evidence: null,
+            evidenceId: string.Empty,
             message: message,
             stopReason: stopReason);
     }

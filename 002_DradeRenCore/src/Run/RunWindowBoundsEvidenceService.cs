@@ -97,9 +97,9 @@ public sealed class RunWindowBoundsEvidenceService : IRunWindowBoundsEvidenceSer
         // The Run, review and no-input flags are constants here. They do not depend on the checks.
         return new RunWindowBoundsEvidence(
             canReview,
-            isRunEnabled: false,
-            requiresOperatorReview: true,
-            noMouseKeyboardWasSent: true,
+            winUiStartCommandCanExecute: false,
+            winUiRealInputMustRemainDisabled: true,
+            guardedWin32AdapterMustRemainDisabled: true,
             windowSnapshotReady,
             desktopBoundsReady,
             windowBoundsReady,
