@@ -11,13 +11,13 @@ public sealed class LineFriendCaptureEvidenceFileResult
         string directoryPath,
         string friendListPath,
         string scanStatusPath,
-        string parityGatePath,
+        string captureParityGatePath,
         string message,
         string stopReason,
         string evidenceId = "",
         string friendListEvidenceId = "",
         string scanStatusEvidenceId = "",
-        long bytesWritten = 0,
+        long totalBytes = 0,
         bool createdDirectory = false,
         LineFriendListEvidence? friendListEvidence = null,
         LineFriendScanStatusEvidence? scanStatusEvidence = null,
@@ -28,13 +28,13 @@ public sealed class LineFriendCaptureEvidenceFileResult
         DirectoryPath = directoryPath ?? string.Empty;
         FriendListPath = friendListPath ?? string.Empty;
         ScanStatusPath = scanStatusPath ?? string.Empty;
-        ParityGatePath = parityGatePath ?? string.Empty;
+        ParityGatePath = captureParityGatePath ?? string.Empty;
         Message = message ?? string.Empty;
         StopReason = stopReason ?? string.Empty;
         EvidenceId = evidenceId ?? string.Empty;
         FriendListEvidenceId = friendListEvidenceId ?? string.Empty;
         ScanStatusEvidenceId = scanStatusEvidenceId ?? string.Empty;
-        BytesWritten = Math.Max(0, bytesWritten);
+        BytesWritten = Math.Max(0, totalBytes);
         CreatedDirectory = createdDirectory;
         FriendListEvidence = friendListEvidence;
         ScanStatusEvidence = scanStatusEvidence;
