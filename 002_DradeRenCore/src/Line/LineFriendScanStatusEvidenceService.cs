@@ -22,7 +22,7 @@ public sealed class LineFriendScanStatusEvidenceService : ILineFriendScanStatusE
     public LineFriendScanStatusEvidence LoadDefaultEvidence(string settingsRootPath, LineFriendListEvidence friendListEvidence)
     {
         var candidates = new List<string>();
-        var listPath = friendListEvidence?.SourcePath ?? string.Empty;
+        var listPath = friendListEvidence.SourcePath;
         if (!string.IsNullOrWhiteSpace(listPath))
         {
             AddCandidate(candidates, Path.Combine(Path.GetDirectoryName(listPath) ?? string.Empty, FileName));
@@ -115,7 +115,7 @@ public sealed class LineFriendScanStatusEvidenceService : ILineFriendScanStatusE
         var listPath = GetValue(values, "ListPath");
         var statusPath = GetValue(values, "StatusPath");
         var createdAt = GetValue(values, "CreatedAt");
-        var friendListEvidenceId = friendListEvidence?.EvidenceId ?? string.Empty;
+        var friendListEvidenceId = friendListEvidence.EvidenceId;
 
         string stopReason;
         string message;
@@ -178,7 +178,7 @@ public sealed class LineFriendScanStatusEvidenceService : ILineFriendScanStatusE
             friendListEvidenceId: friendListEvidenceId);
     }
 
-    private static LineFriendScanStatusEvidence CreateFailure(string message, string sourcePath, string stopReason, LineFriendListEvidence? friendListEvidence)
+    private static LineFriendScanStatusEvidence CreateFailure(string message, string sourcePath, string stopReason, LineFriendListEvidence friendListEvidence)
     {
         return new LineFriendScanStatusEvidence(
             isSuccess: false,
@@ -198,7 +198,7 @@ public sealed class LineFriendScanStatusEvidenceService : ILineFriendScanStatusE
             evidenceId: CreateEvidenceId(new[] { FileHeader, "StopReason\t" + stopReason }),
             sourcePath: sourcePath,
             stopReason: stopReason,
-            friendListEvidenceId: friendListEvidence?.EvidenceId ?? string.Empty);
+            friendListEvidenceId: friendListEvidence.EvidenceId);
     }
 
     private static void AddCandidate(ICollection<string> candidates, string path)
