@@ -84,7 +84,7 @@ public sealed class SafeScreenCaptureEvidenceService : IScreenCaptureEvidenceSer
 
         return new ScreenCaptureResult(
             isSuccess: true,
-            capturedBounds: request.Bounds,
+            bounds: request.Bounds,
             message:
                 $"Evidence {evidenceId} captured {imageResult.ImageBytes.Length} byte(s) for {request.TargetSummary}; bounds {request.Bounds} are inside desktop {desktopBounds}.",
             imageBytes: imageResult.ImageBytes,
@@ -108,7 +108,7 @@ public sealed class SafeScreenCaptureEvidenceService : IScreenCaptureEvidenceSer
         // Failures carry no image, and their content type and extension are empty.
         return new ScreenCaptureResult(
             isSuccess: false,
-            capturedBounds: request.Bounds,
+            bounds: request.Bounds,
             message: message,
             imageBytes: null,
             imageContentType: string.Empty,
