@@ -364,7 +364,7 @@ public sealed partial class ScreenSettingsPage : Page
         RequireRequiredCaseCount(8);
 
         return failures.Count == 0
-            ? new WinUISmokeSurfaceResult(true, checks)
+            ? new WinUISmokeSurfaceResult(true, checks, null)
             : new WinUISmokeSurfaceResult(false, checks, string.Join("; ", failures));
 
         void Require(string name, Button button, bool expected)

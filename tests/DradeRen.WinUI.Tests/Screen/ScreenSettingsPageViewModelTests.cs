@@ -75,6 +75,15 @@ public sealed class ScreenSettingsPageViewModelTests : IDisposable
         public AutomationBounds GetVirtualDesktopBounds() => bounds;
     }
 
+    private sealed class FakeMouseProbe : IAutomationProbe
+    {
+        public AutomationProbeResult CheckMouseMove(AutomationPoint targetPoint, AutomationBounds? desktopBounds = null)
+        {
+            bool allowed = desktopBounds is not null && desktopBounds.Contains(targetPoint);
+            return new AutomationProbeResult(allowed, "MouseMove", targetPoint, desktopBounds, null, allowed ? "allowed" : "outside the desktop");
+        }
+    }
+
     private sealed class FakeMachine(CurrentMachineEnvironmentObservation observation) : ICurrentMachineEnvironmentProbe
     {
         public CurrentMachineEnvironmentObservation Observe() => observation;
