@@ -66,7 +66,7 @@ public sealed class WinUiMigrationOperatorMachineEvidenceStatusService : IWinUiM
                 "Environment smoke matrix",
                 resolvedPath,
                 result.IsSuccess,
-                Ready: result.IsSuccess && evidence?.IsReady == true,
+                ready: result.IsSuccess && evidence?.IsReady == true,
                 FirstNonEmpty(result.EvidenceId, evidence?.EvidenceId),
                 FirstNonEmpty(result.StopReason, evidence?.StopReason),
                 FirstNonEmpty(result.Message, evidence?.Message),
@@ -98,7 +98,7 @@ public sealed class WinUiMigrationOperatorMachineEvidenceStatusService : IWinUiM
                 "WinForms LINE capture bundle",
                 resolvedPath,
                 result.IsSuccess,
-                Ready: result.IsSuccess && evidence?.IsReady == true,
+                ready: result.IsSuccess && evidence?.IsReady == true,
                 FirstNonEmpty(result.EvidenceId, evidence?.EvidenceId),
                 FirstNonEmpty(result.StopReason, evidence?.StopReason),
                 FirstNonEmpty(result.Message, evidence?.Message),
@@ -130,12 +130,12 @@ public sealed class WinUiMigrationOperatorMachineEvidenceStatusService : IWinUiM
             key,
             label,
             directoryPath,
-            Loaded: false,
-            Ready: false,
-            EvidenceId: string.Empty,
+            loaded: false,
+            ready: false,
+            evidenceId: string.Empty,
             stopReason,
             message,
-            Detail: "The evidence folder could not be read. Production writes, real input, and cutover commands remain disabled.");
+            detail: "The evidence folder could not be read. Production writes, real input, and cutover commands remain disabled.");
     }
 
     private static string BuildBlockedMessage(
