@@ -109,7 +109,6 @@ internal sealed class RunPageViewModel
         DefaultProductionCutoverReadinessEvidenceDirectory = productionCutoverReadinessEvidenceFileService.GetDefaultEvidenceDirectory();
         DefaultWindowBoundsEvidenceDirectory = windowBoundsEvidenceFileService.GetDefaultEvidenceDirectory();
         DefaultLineCaptureEvidenceDirectory = captureEvidenceFileService.GetDefaultEvidenceDirectory();
-        DefaultEnvironmentEvidenceDirectory = environmentEvidenceFileService.GetDefaultEvidenceDirectory();
     }
 
     public string DefaultPilotReadinessEvidenceDirectory { get; }
@@ -121,8 +120,6 @@ internal sealed class RunPageViewModel
     public string DefaultWindowBoundsEvidenceDirectory { get; }
 
     public string DefaultLineCaptureEvidenceDirectory { get; }
-
-    public string DefaultEnvironmentEvidenceDirectory { get; }
 
     /// <summary>
     /// The state the page opens with: every gate is evaluated without a dry-run plan, so the
@@ -139,36 +136,31 @@ internal sealed class RunPageViewModel
     public RunEvidenceBundleLoadResult LoadPilotReadinessEvidenceBundle(string directoryPath)
     {
         RunPilotReadinessEvidenceFileResult result = pilotReadinessEvidenceFileService.Load(directoryPath);
-        return CreateBundleLoadResult("Pilot readiness", result.IsSuccess, result.Message, result.StopReason,
-            FormatBundle("Pilot readiness", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message));
+        return CreateBundleLoadResult("Pilot readiness", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message);
     }
 
     public RunEvidenceBundleLoadResult LoadPilotComparisonEvidenceBundle(string directoryPath)
     {
         RunPilotComparisonEvidenceFileResult result = pilotComparisonEvidenceFileService.Load(directoryPath);
-        return CreateBundleLoadResult("Pilot comparison", result.IsSuccess, result.Message, result.StopReason,
-            FormatBundle("Pilot comparison", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message));
+        return CreateBundleLoadResult("Pilot comparison", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message);
     }
 
     public RunEvidenceBundleLoadResult LoadProductionCutoverReadinessEvidenceBundle(string directoryPath)
     {
         RunProductionCutoverReadinessEvidenceFileResult result = productionCutoverReadinessEvidenceFileService.Load(directoryPath);
-        return CreateBundleLoadResult("Production cutover readiness", result.IsSuccess, result.Message, result.StopReason,
-            FormatBundle("Production cutover readiness", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message));
+        return CreateBundleLoadResult("Production cutover readiness", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message);
     }
 
     public RunEvidenceBundleLoadResult LoadWindowBoundsEvidenceBundle(string directoryPath)
     {
         RunWindowBoundsEvidenceFileResult result = windowBoundsEvidenceFileService.Load(directoryPath);
-        return CreateBundleLoadResult("Window bounds", result.IsSuccess, result.Message, result.StopReason,
-            FormatBundle("Window bounds", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message));
+        return CreateBundleLoadResult("Window bounds", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message);
     }
 
     public RunEvidenceBundleLoadResult LoadLineCaptureEvidenceBundle(string directoryPath)
     {
         LineFriendCaptureEvidenceFileResult result = captureEvidenceFileService.Load(directoryPath);
-        return CreateBundleLoadResult("LINE capture", result.IsSuccess, result.Message, result.StopReason,
-            FormatBundle("LINE capture", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message));
+        return CreateBundleLoadResult("LINE capture", result.IsSuccess, result.DirectoryPath, result.EvidenceId, result.StopReason, result.Message);
     }
 
     private RunPageState BuildState(bool runDryRun)
@@ -181,7 +173,8 @@ internal sealed class RunPageViewModel
         LineFriendCaptureEvidenceFileResult captureBundle = captureEvidenceFileService.Load(DefaultLineCaptureEvidenceDirectory);
         // Saved matrix evidence is used when it loads; otherwise an empty matrix is evaluated, which
         // reports every required case as missing.
-        EnvironmentSmokeMatrixEvidenceFileResult environmentFile = environmentEvidenceFileService.Load(DefaultEnvironmentEvidenceDirectory);
+        EnvironmentSmokeMatrixEvidenceFileResult environmentFile = environmentEvidenceFileService.Load(
+            environmentEvidenceFileService.GetDefaultEvidenceDirectory());
         EnvironmentSmokeMatrixEvidence environmentEvidence = environmentFile.Evidence
             ?? environmentEvidenceService.Evaluate(Array.Empty<EnvironmentSmokeMatrixCase>());
         WindowTargetSnapshot windowSnapshot = windowTargetService.SnapshotByTitle("LINE");
@@ -345,15 +338,16 @@ internal sealed class RunPageViewModel
     private static RunEvidenceBundleLoadResult CreateBundleLoadResult(
         string label,
         bool isSuccess,
-        string message,
+        string directoryPath,
+        string evidenceId,
         string stopReason,
-        string summary)
+        string message)
     {
         return new RunEvidenceBundleLoadResult(
             isSuccess ? InfoBarSeverity.Success : InfoBarSeverity.Warning,
             isSuccess ? label + " evidence bundle loaded" : label + " evidence bundle load blocked",
             isSuccess ? message : message + " [" + stopReason + "]",
-            summary);
+            FormatBundle(label, isSuccess, directoryPath, evidenceId, stopReason, message));
     }
 
     private static string FormatBundle(
