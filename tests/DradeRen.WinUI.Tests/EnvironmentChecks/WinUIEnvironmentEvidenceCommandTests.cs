@@ -2,7 +2,7 @@ using DradeRen.Core.EnvironmentChecks;
 using DradeRen.WinUI;
 using Xunit;
 
-namespace DradeRen.WinUI.Tests.Environment;
+namespace DradeRen.WinUI.Tests.EnvironmentChecks;
 
 /// <summary>
 /// Runs the command as the app does at start-up. Its Win32 probe cannot read this machine, so it
