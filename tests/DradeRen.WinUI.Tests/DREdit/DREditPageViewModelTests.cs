@@ -1,5 +1,6 @@
 using DradeRen.Core.DREdit;
 using DradeRen.Core.Settings;
+using DradeRen.Core.Tests.DREdit;
 using DradeRen.WinUI.ViewModels;
 using Microsoft.UI.Xaml.Controls;
 using Xunit;
@@ -8,6 +9,38 @@ namespace DradeRen.WinUI.Tests.DREdit;
 
 public sealed class DREditPageViewModelTests
 {
+    [Fact]
+    public void LoadSampleEvidence_FromTheLegacySettingsRoot_LoadsComparesAndPreviewsTheSample()
+    {
+        var root = DREditSampleFiles.CreateRoot();
+        var samplePath = DREditSampleFiles.WriteSample(root, DREditSampleFiles.Build());
+        var settingsPath = Path.Combine(root, "LegacySettings.ini");
+        File.WriteAllText(settingsPath, "Automation.WorkModeCode=1\n");
+        IDREditSampleEvidenceService evidenceService = new DREditSampleEvidenceService();
+        IDREditSavePreviewService savePreviewService = new DREditSavePreviewService(evidenceService);
+        var viewModel = new DREditPageViewModel(
+            new LegacySettingsStore(settingsPath),
+            evidenceService,
+            new DREditLegacyOpenSampleComparisonService(evidenceService),
+            savePreviewService,
+            new DREditRepresentativeSampleParityService(
+                evidenceService,
+                new DREditSlotMutationService(evidenceService),
+                savePreviewService,
+                new DREditMutationParityEvidenceService(evidenceService)));
+
+        var result = viewModel.LoadSampleEvidence(1);
+
+        Assert.True(result.Evidence.IsSuccess, result.Evidence.Message);
+        Assert.Equal(samplePath, result.Evidence.SourcePath);
+        Assert.True(result.Comparison.IsSuccess, result.Comparison.Message);
+        Assert.Equal("dredit-save-preview-no-changes", result.SavePreview.StopReason);
+        Assert.NotNull(result.RepresentativeSampleReport);
+        Assert.Equal(File.ReadAllBytes(samplePath), result.ProposedBytes);
+        Assert.Contains("2x2, RGB 12 byte(s)", result.SampleSlotsSummary);
+        Directory.Delete(root, recursive: true);
+    }
+
     [Fact]
     public void LoadSampleEvidence_WithoutSettingsOrSample_ReportsTheSampleUnavailable()
     {
