@@ -16,18 +16,7 @@ public sealed class DREditPageViewModelTests
         var samplePath = DREditSampleFiles.WriteSample(root, DREditSampleFiles.Build());
         var settingsPath = Path.Combine(root, "LegacySettings.ini");
         File.WriteAllText(settingsPath, "Automation.WorkModeCode=1\n");
-        IDREditSampleEvidenceService evidenceService = new DREditSampleEvidenceService();
-        IDREditSavePreviewService savePreviewService = new DREditSavePreviewService(evidenceService);
-        var viewModel = new DREditPageViewModel(
-            new LegacySettingsStore(settingsPath),
-            evidenceService,
-            new DREditLegacyOpenSampleComparisonService(evidenceService),
-            savePreviewService,
-            new DREditRepresentativeSampleParityService(
-                evidenceService,
-                new DREditSlotMutationService(evidenceService),
-                savePreviewService,
-                new DREditMutationParityEvidenceService(evidenceService)));
+        var viewModel = CreateViewModel(settingsPath);
 
         var result = viewModel.LoadSampleEvidence(1);
 
@@ -45,18 +34,7 @@ public sealed class DREditPageViewModelTests
     public void LoadSampleEvidence_WithoutSettingsOrSample_ReportsTheSampleUnavailable()
     {
         var missingSettings = Path.Combine(Path.GetTempPath(), "dredit-vm-" + Guid.NewGuid().ToString("N"), "settings");
-        IDREditSampleEvidenceService evidenceService = new DREditSampleEvidenceService();
-        IDREditSavePreviewService savePreviewService = new DREditSavePreviewService(evidenceService);
-        var viewModel = new DREditPageViewModel(
-            new LegacySettingsStore(missingSettings),
-            evidenceService,
-            new DREditLegacyOpenSampleComparisonService(evidenceService),
-            savePreviewService,
-            new DREditRepresentativeSampleParityService(
-                evidenceService,
-                new DREditSlotMutationService(evidenceService),
-                savePreviewService,
-                new DREditMutationParityEvidenceService(evidenceService)));
+        var viewModel = CreateViewModel(missingSettings);
 
         var result = viewModel.LoadSampleEvidence(1);
 
@@ -70,5 +48,23 @@ public sealed class DREditPageViewModelTests
         Assert.Equal("DREdit sample evidence unavailable", result.InfoBarTitle);
         Assert.Equal("No sample slot records are available yet.", result.SampleSlotsSummary);
         Assert.Contains("Stop reason: dredit-sample-file-not-found", result.SampleEvidenceSummary);
+    }
+
+    /// <summary>The view-model with the services the page's parameterless constructor creates.</summary>
+    private static DREditPageViewModel CreateViewModel(string settingsPath)
+    {
+        IDREditSampleEvidenceService evidenceService = new DREditSampleEvidenceService();
+        IDREditSavePreviewService savePreviewService = new DREditSavePreviewService(evidenceService);
+        var viewModel = new DREditPageViewModel(
+            new LegacySettingsStore(settingsPath),
+            evidenceService,
+            new DREditLegacyOpenSampleComparisonService(evidenceService),
+            savePreviewService,
+            new DREditRepresentativeSampleParityService(
+                evidenceService,
+                new DREditSlotMutationService(evidenceService),
+                savePreviewService,
+                new DREditMutationParityEvidenceService(evidenceService)));
+        return viewModel;
     }
 }
