@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.IO;
-using System.Security.Cryptography;
 using System.Text;
+using DradeRen.Core.Run;
 
 namespace DradeRen.Core.Line;
 
@@ -256,13 +256,6 @@ public sealed class LineFriendScanStatusEvidenceService : ILineFriendScanStatusE
     /// </summary>
     private static string CreateEvidenceId(IReadOnlyList<string> lines)
     {
-        var hash = SHA256.HashData(Encoding.UTF8.GetBytes(string.Join("\n", lines)));
-        var builder = new StringBuilder();
-        for (var index = 0; index < 8; index++)
-        {
-            builder.Append(hash[index].ToString("x2", CultureInfo.InvariantCulture));
-        }
-
-        return "line-friend-scan-status-" + builder;
+        return RunEvidenceIdHash.Create("line-friend-scan-status-", string.Join("\n", lines), 16);
     }
 }
