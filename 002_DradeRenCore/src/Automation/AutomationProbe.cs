@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using System.Text;
+using DradeRen.Core.Windows;
 
 namespace DradeRen.Core.Automation;
 
@@ -64,15 +64,7 @@ public sealed class AutomationProbe : IAutomationProbe
             window = root;
         }
 
-        int length = GetWindowTextLength(window);
-        if (length <= 0)
-        {
-            return string.Empty;
-        }
-
-        var builder = new StringBuilder(length + 1);
-        GetWindowText(window, builder, builder.Capacity);
-        return builder.ToString();
+        return Win32WindowTargetService.GetWindowTitle(window);
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -87,10 +79,4 @@ public sealed class AutomationProbe : IAutomationProbe
 
     [DllImport("user32.dll")]
     private static extern nint GetAncestor(nint hWnd, uint gaFlags);
-
-    [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-    private static extern int GetWindowTextLength(nint hWnd);
-
-    [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-    private static extern int GetWindowText(nint hWnd, StringBuilder text, int maxCount);
 }
