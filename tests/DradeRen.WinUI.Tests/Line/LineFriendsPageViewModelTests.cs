@@ -19,7 +19,7 @@ public sealed class LineFriendsPageViewModelTests : IDisposable
     [Fact]
     public void DryRunPlansTheScanFromSettingsWindowAndSavedListThenTheBundleSavesAndLoadsBackEqual()
     {
-        LineFriendsPageViewModel viewModel = CreateViewModel(new FakeWindowTargetService(lineWindowFound: true));
+        LineFriendsPageViewModel viewModel = CreateViewModel(new FakeLineWindow(lineWindowFound: true));
 
         LineFriendsPageState state = viewModel.RunDryRun();
 
@@ -44,7 +44,7 @@ public sealed class LineFriendsPageViewModelTests : IDisposable
         LineFriendsCaptureEvidenceCommandResult saved = viewModel.SaveCaptureEvidenceBundle(bundle);
         Assert.True(saved.IsSuccess, saved.CaptureEvidenceSummary);
         LineFriendListEvidence savedList = viewModel.CurrentFriendListEvidence;
-        LineFriendsPageViewModel reader = CreateViewModel(new FakeWindowTargetService(lineWindowFound: true));
+        LineFriendsPageViewModel reader = CreateViewModel(new FakeLineWindow(lineWindowFound: true));
 
         LineFriendsCaptureEvidenceCommandResult loaded = reader.LoadCaptureEvidenceBundle(bundle);
 
@@ -69,7 +69,7 @@ public sealed class LineFriendsPageViewModelTests : IDisposable
     [Fact]
     public void WithoutALineWindowTheDryRunStillPlansAndAnEmptyFolderIsNoBundle()
     {
-        LineFriendsPageViewModel viewModel = CreateViewModel(new FakeWindowTargetService(lineWindowFound: false));
+        LineFriendsPageViewModel viewModel = CreateViewModel(new FakeLineWindow(lineWindowFound: false));
 
         LineFriendsPageState state = viewModel.RunDryRun();
 
@@ -134,24 +134,6 @@ public sealed class LineFriendsPageViewModelTests : IDisposable
             new SafeScreenCaptureEvidenceService(new FakeDesktop(), new FakeScreenImage()),
             new ScreenCaptureEvidenceFileService(),
             new ActionLogExportService());
-    }
-
-    private sealed class FakeWindowTargetService(bool lineWindowFound) : IWindowTargetService
-    {
-        private readonly WindowTarget line = new(42, "LINE", "LINE", "Qt5152QWindowIcon", new AutomationBounds(100, 100, 400, 600), true, false);
-
-        public WindowTarget? FindByTitle(string title) => lineWindowFound ? line : null;
-
-        public WindowTargetSnapshot SnapshotByTitle(string title) => lineWindowFound
-            ? new WindowTargetSnapshot(true, title, line, new[] { line }, "Found 1 window titled " + title + ".", "window-1")
-            : new WindowTargetSnapshot(false, title, null, Array.Empty<WindowTarget>(), "No window titled " + title + " was found.", "window-0");
-
-        public WindowTargetResult BringToFront(WindowTarget target, bool dryRun) => throw new InvalidOperationException("The LINE page never activates a window.");
-    }
-
-    private sealed class FakeDesktop : IDesktopBoundsProvider
-    {
-        public AutomationBounds GetVirtualDesktopBounds() => new(0, 0, 1920, 1080);
     }
 
     private sealed class FakeScreenImage : IScreenImageCaptureProvider

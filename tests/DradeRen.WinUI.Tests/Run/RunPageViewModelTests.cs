@@ -1,5 +1,3 @@
-using DradeRen.Core.Automation;
-using DradeRen.Core.Windows;
 using DradeRen.WinUI.ViewModels;
 using Microsoft.UI.Xaml.Controls;
 using Xunit;
@@ -80,27 +78,5 @@ public sealed class RunPageViewModelTests : IDisposable
     }
 
     private static RunPageViewModel CreateViewModel() =>
-        new(new FakeLineWindow(), new FakeDesktop());
-
-    /// <summary>
-    /// Stands in for the Windows desktop: one visible LINE window inside a 1920x1080 desktop.
-    /// </summary>
-    private sealed class FakeLineWindow : IWindowTargetService
-    {
-        private static readonly WindowTarget Line =
-            new(1, "LINE", "LINE", "Qt5QWindowIcon", new AutomationBounds(100, 100, 800, 600), true, false);
-
-        public WindowTarget? FindByTitle(string title) => Line;
-
-        public WindowTargetSnapshot SnapshotByTitle(string title) =>
-            new(true, title, Line, new[] { Line }, "LINE window found.", "window-target-test");
-
-        public WindowTargetResult BringToFront(WindowTarget target, bool dryRun) =>
-            throw new InvalidOperationException("The Run page must not bring windows to the front.");
-    }
-
-    private sealed class FakeDesktop : IDesktopBoundsProvider
-    {
-        public AutomationBounds GetVirtualDesktopBounds() => new(0, 0, 1920, 1080);
-    }
+        new(new FakeLineWindow(lineWindowFound: true), new FakeDesktop());
 }

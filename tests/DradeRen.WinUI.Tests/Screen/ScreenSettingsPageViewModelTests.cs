@@ -70,11 +70,6 @@ public sealed class ScreenSettingsPageViewModelTests : IDisposable
         Assert.Contains("screen-settings-bounds-unavailable", state.ScreenReadinessText);
     }
 
-    private sealed class FakeDesktop(AutomationBounds bounds) : IDesktopBoundsProvider
-    {
-        public AutomationBounds GetVirtualDesktopBounds() => bounds;
-    }
-
     private sealed class FakeMouseProbe : IAutomationProbe
     {
         public AutomationProbeResult CheckMouseMove(AutomationPoint targetPoint, AutomationBounds? desktopBounds = null)
