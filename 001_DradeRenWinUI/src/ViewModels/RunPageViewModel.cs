@@ -362,7 +362,7 @@ internal sealed class RunPageViewModel
             $"{label} evidence bundle: {(isSuccess ? "Loaded" : "Not loaded")}{Environment.NewLine}" +
             $"Folder: {FormatUnknown(directoryPath)}{Environment.NewLine}" +
             $"Evidence ID: {FormatUnknown(evidenceId)}{Environment.NewLine}" +
-            $"Stop reason: {FormatUnknown(stopReason)}{Environment.NewLine}" +
+            $"Stop reason: {(string.IsNullOrWhiteSpace(stopReason) ? "(none)" : stopReason)}{Environment.NewLine}" +
             message;
     }
 
@@ -388,7 +388,7 @@ internal sealed class RunPageViewModel
 
         if (stopReason is not null)
         {
-            builder.AppendLine("Stop reason: " + FormatUnknown(stopReason));
+            builder.AppendLine("Stop reason: " + (string.IsNullOrWhiteSpace(stopReason) ? "(none)" : stopReason));
         }
 
         foreach (string line in lines ?? Array.Empty<string>())

@@ -20,9 +20,9 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
         // A missing plan yields an empty item list, so the counts further down stay zero and no
         // null checks are needed.
         var items = dryRun == null ? Array.Empty<RunDryRunActionMapItem>() : BuildItems(dryRun);
-        // Any step that did not succeed counts as blocking, including statuses other than a plain
-        // failure.
-        var hasBlockingStep = dryRun?.Steps.Any(step => step.Status != AutomationActionStatus.Succeeded) == true;
+        // Only Blocked and Failed steps count as blocking, the rule LineDryRunService itself uses;
+        // Skipped "would do" steps are what the map exists to map.
+        var hasBlockingStep = dryRun?.Steps.Any(step => step.Status == AutomationActionStatus.Blocked || step.Status == AutomationActionStatus.Failed) == true;
         // The plan needs a successful "Stop before input" step, matched exactly apart from case,
         // unlike the substring matching in ResolveDescriptor.
         var hasStopBeforeInput = dryRun?.Steps.Any(step =>
@@ -100,9 +100,9 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
                 ? logEntry!.TargetSummary
                 : descriptor.TargetSummary;
             var evidenceId = logEntry?.EvidenceId ?? string.Empty;
-            // Succeeded steps carry no reason; others get the lowercased status, for example
-            // Failed becomes "dry-run-step-failed".
-            var stopReason = step.Status == AutomationActionStatus.Succeeded
+            // Only Blocked and Failed steps carry a reason, the lowercased status, for example
+            // Failed becomes "dry-run-step-failed"; Succeeded and Skipped steps carry none.
+            var stopReason = step.Status != AutomationActionStatus.Blocked && step.Status != AutomationActionStatus.Failed
                 ? string.Empty
                 : $"dry-run-step-{step.Status.ToString().ToLower(CultureInfo.InvariantCulture)}";
 

@@ -47,7 +47,9 @@ public sealed class RunPageViewModelTests : IDisposable
         Assert.Contains("Find LINE desktop window", state.DryRunSteps);
         Assert.Contains("LineDryRun/", state.DryRunLog);
         Assert.DoesNotContain("run-readiness-line-dry-run-missing", state.RunReadinessSummary);
-        Assert.DoesNotContain("run-dry-run-action-map-dry-run-missing", state.DryRunActionMapSummary);
+        Assert.StartsWith("Dry-run action map: Ready", state.DryRunActionMapSummary);
+        Assert.Contains("Stop reason: (none)", state.DryRunActionMapSummary);
+        Assert.Contains("Dry-run action rehearsal: Ready", state.GuardedWin32AdapterPreflightSummary);
         Assert.Contains("LineDryRun", state.ActionLogExportText);
         Assert.Contains("RunRealExecution", state.ActionLogExportText);
         Assert.False(state.CanStartRealExecution);
