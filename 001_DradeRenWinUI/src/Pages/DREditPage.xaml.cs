@@ -379,13 +379,13 @@ public sealed partial class DREditPage : Page
             return;
         }
 
-        // Decoded BMP bytes are applied at the selected slot's size, not the BMP's own width and
-        // height.
+        // Decoded BMP bytes keep the BMP's own width and height, so the mutation service refuses
+        // an image whose shape differs from the selected slot.
         ProposeSlotMutation(
             DREditSlotMutationOperation.ImportRgb,
             importRgbBytes: importResult.RgbBytes.ToArray(),
-            importWidth: selectedPreviewSlot.Slot.Width,
-            importHeight: selectedPreviewSlot.Slot.Height);
+            importWidth: importResult.Width,
+            importHeight: importResult.Height);
     }
 
     /// <summary>
