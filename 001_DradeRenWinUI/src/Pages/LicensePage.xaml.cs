@@ -1,3 +1,4 @@
+using DradeRen.Core.Licensing;
 using DradeRen.WinUI.Localization;
 using DradeRen.WinUI.ViewModels;
 using Microsoft.UI.Xaml;
@@ -83,12 +84,12 @@ public sealed partial class LicensePage : Page
 
     private async void LicenseBuyButton_Click(object sender, RoutedEventArgs e)
     {
-        await OpenUriAsync(viewModel.PurchaseUri).ConfigureAwait(true);
+        await OpenUriAsync(() => viewModel.PurchaseUri).ConfigureAwait(true);
     }
 
     private async void LicenseRenewButton_Click(object sender, RoutedEventArgs e)
     {
-        await OpenUriAsync(viewModel.RenewalUri).ConfigureAwait(true);
+        await OpenUriAsync(() => viewModel.RenewalUri).ConfigureAwait(true);
     }
 
     /// <summary>
@@ -101,16 +102,29 @@ public sealed partial class LicensePage : Page
         ApplyViewModel();
     }
 
-    private async System.Threading.Tasks.Task OpenUriAsync(Uri uri)
+    private async System.Threading.Tasks.Task OpenUriAsync(Func<Uri> readUri)
     {
-        var launched = await Windows.System.Launcher.LaunchUriAsync(uri).AsTask().ConfigureAwait(true);
+        bool launched;
+        string failure = LocalizedStrings.Get("License.Status.OpenLinkFailed", "The link could not be opened.");
+        try
+        {
+            launched = await Windows.System.Launcher.LaunchUriAsync(readUri()).AsTask().ConfigureAwait(true);
+        }
+        catch (AgtLicenseException exception)
+        {
+            // No licence server address is set: nothing is opened and the service's message is
+            // shown instead.
+            launched = false;
+            failure = exception.Message;
+        }
+
         // A launch that fails only overwrites the info bar; the next ApplyViewModel replaces this
         // warning with the view model's own info.
         if (!launched)
         {
             LicenseInfoBar.Severity = InfoBarSeverity.Warning;
             LicenseInfoBar.Title = LocalizedStrings.Get("License.Info.Title.Warning", "Warning");
-            LicenseInfoBar.Message = LocalizedStrings.Get("License.Status.OpenLinkFailed", "The link could not be opened.");
+            LicenseInfoBar.Message = failure;
         }
     }
 
