@@ -362,7 +362,7 @@ internal sealed class RunPageViewModel
             $"{label} evidence bundle: {(isSuccess ? "Loaded" : "Not loaded")}{Environment.NewLine}" +
             $"Folder: {FormatUnknown(directoryPath)}{Environment.NewLine}" +
             $"Evidence ID: {FormatUnknown(evidenceId)}{Environment.NewLine}" +
-            $"Stop reason: {(string.IsNullOrWhiteSpace(stopReason) ? "(none)" : stopReason)}{Environment.NewLine}" +
+            $"Stop reason: {FormatNone(stopReason)}{Environment.NewLine}" +
             message;
     }
 
@@ -388,7 +388,7 @@ internal sealed class RunPageViewModel
 
         if (stopReason is not null)
         {
-            builder.AppendLine("Stop reason: " + (string.IsNullOrWhiteSpace(stopReason) ? "(none)" : stopReason));
+            builder.AppendLine("Stop reason: " + FormatNone(stopReason));
         }
 
         foreach (string line in lines ?? Array.Empty<string>())
@@ -458,4 +458,7 @@ internal sealed class RunPageViewModel
 
     private static string FormatUnknown(string? value) =>
         string.IsNullOrWhiteSpace(value) ? "(unknown)" : value;
+
+    private static string FormatNone(string? value) =>
+        string.IsNullOrWhiteSpace(value) ? "(none)" : value;
 }

@@ -22,7 +22,7 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
         var items = dryRun == null ? Array.Empty<RunDryRunActionMapItem>() : BuildItems(dryRun);
         // Only Blocked and Failed steps count as blocking, the rule LineDryRunService itself uses;
         // Skipped "would do" steps are what the map exists to map.
-        var hasBlockingStep = dryRun?.Steps.Any(step => step.Status == AutomationActionStatus.Blocked || step.Status == AutomationActionStatus.Failed) == true;
+        var hasBlockingStep = dryRun?.Steps.Any(IsBlockingStep) == true;
         // The plan needs a successful "Stop before input" step, matched exactly apart from case,
         // unlike the substring matching in ResolveDescriptor.
         var hasStopBeforeInput = dryRun?.Steps.Any(step =>
@@ -102,7 +102,7 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
             var evidenceId = logEntry?.EvidenceId ?? string.Empty;
             // Only Blocked and Failed steps carry a reason, the lowercased status, for example
             // Failed becomes "dry-run-step-failed"; Succeeded and Skipped steps carry none.
-            var stopReason = step.Status != AutomationActionStatus.Blocked && step.Status != AutomationActionStatus.Failed
+            var stopReason = !IsBlockingStep(step)
                 ? string.Empty
                 : $"dry-run-step-{step.Status.ToString().ToLower(CultureInfo.InvariantCulture)}";
 
@@ -123,6 +123,9 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
 
         return items;
     }
+
+    private static bool IsBlockingStep(LineDryRunStep step) =>
+        step.Status == AutomationActionStatus.Blocked || step.Status == AutomationActionStatus.Failed;
 
     private static string ResolveStopReason(
         LineDryRunResult? dryRun,
