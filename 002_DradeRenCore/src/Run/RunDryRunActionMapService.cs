@@ -102,9 +102,9 @@ public sealed class RunDryRunActionMapService : IRunDryRunActionMapService
             var evidenceId = logEntry?.EvidenceId ?? string.Empty;
             // Only Blocked and Failed steps carry a reason, the lowercased status, for example
             // Failed becomes "dry-run-step-failed"; Succeeded and Skipped steps carry none.
-            var stopReason = !IsBlockingStep(step)
-                ? string.Empty
-                : $"dry-run-step-{step.Status.ToString().ToLower(CultureInfo.InvariantCulture)}";
+            var stopReason = IsBlockingStep(step)
+                ? $"dry-run-step-{step.Status.ToString().ToLower(CultureInfo.InvariantCulture)}"
+                : string.Empty;
 
             items.Add(new RunDryRunActionMapItem(
                 order: step.Order,
