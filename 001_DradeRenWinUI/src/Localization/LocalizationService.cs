@@ -67,7 +67,12 @@ internal static class LocalizationService
 
         if (target is TextBlock textBlock)
         {
-            textBlock.Text = LocalizedStrings.GetForElement(elementName, nameof(TextBlock.Text), textBlock.Text);
+            string currentText = textBlock.Text;
+            string localizedText = LocalizedStrings.GetForElement(elementName, nameof(TextBlock.Text), currentText);
+            if (!string.Equals(localizedText, currentText, StringComparison.Ordinal))
+            {
+                textBlock.Text = localizedText;
+            }
         }
 
         if (target is ContentControl contentControl && contentControl.Content is string content)
