@@ -198,17 +198,24 @@ public sealed class DREditMutationParityEvidenceService : IDREditMutationParityE
             actualChangedSlotKeys.Add(FormatSlotLabel(originalEntry.Value));
         }
 
-        // Covers an image placed into a slot that was empty before. It only counts when the new
-        // slot is the selected one. Image slots added anywhere else are never detected here.
-        if (!originalSlots.ContainsKey(selectedSlotIdentity) && proposedSlots.TryGetValue(selectedSlotIdentity, out DREditSampleSlot? addedSlot))
+        // Covers an image placed into a slot that was empty before. An added slot other than the
+        // selected one counts as an unexpected change below.
+        foreach (KeyValuePair<string, DREditSampleSlot> proposedEntry in proposedSlots.OrderBy(item => item.Key, StringComparer.Ordinal))
         {
+            if (originalSlots.ContainsKey(proposedEntry.Key))
+            {
+                continue;
+            }
+
             comparedImageSlotCount++;
-            expectedChangedSlotKeys.Add(selectedSlotIdentity);
-            actualChangedSlotKeys.Add(FormatSlotLabel(addedSlot));
+            expectedChangedSlotKeys.Add(proposedEntry.Key);
+            actualChangedSlotKeys.Add(FormatSlotLabel(proposedEntry.Value));
         }
 
         List<string> unexpectedChangedSlotKeys = new();
-        foreach (KeyValuePair<string, DREditSampleSlot> originalEntry in originalSlots.OrderBy(item => item.Key, StringComparer.Ordinal))
+        foreach (KeyValuePair<string, DREditSampleSlot> originalEntry in originalSlots
+                     .Concat(proposedSlots.Where(item => !originalSlots.ContainsKey(item.Key)))
+                     .OrderBy(item => item.Key, StringComparer.Ordinal))
         {
             if (expectedChangedSlotKeys.Contains(originalEntry.Key) &&
                 !string.Equals(originalEntry.Key, selectedSlotIdentity, StringComparison.Ordinal))
