@@ -114,7 +114,16 @@ public sealed class EnvironmentSmokeMatrixEvidenceFileService : IEnvironmentSmok
             // with what Load will recompute. A caller-built evidence with stale flags or a stale
             // id is corrected here, not persisted.
             EnvironmentSmokeMatrixEvidence normalizedEvidence = evidenceService.Evaluate(
-                evidence.Cases,
+                evidence.Cases
+                    .Select(item => new EnvironmentSmokeMatrixCase(
+                        SanitizeField(item.Key),
+                        SanitizeField(item.DisplayName),
+                        SanitizeField(item.Category),
+                        item.IsRequired,
+                        item.Passed,
+                        item.Skipped,
+                        SanitizeField(item.Note)))
+                    .ToList(),
                 evidence.CaptureGateRequested,
                 evidence.InputGateRequested);
 
@@ -445,8 +454,8 @@ public sealed class EnvironmentSmokeMatrixEvidenceFileService : IEnvironmentSmok
 
     /// <summary>
     /// Line breaks and tabs would split a row or shift columns in the tab-separated files, so they
-    /// become spaces. Leading and trailing spaces are trimmed, which means a note with outer spaces
-    /// reloads differently and changes the id.
+    /// become spaces. Leading and trailing spaces are trimmed. Save evaluates the sanitized cases, so
+    /// the id it writes is the one Load recomputes.
     /// </summary>
     private static string SanitizeField(string? value)
     {
