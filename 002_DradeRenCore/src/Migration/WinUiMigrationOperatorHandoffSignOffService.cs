@@ -235,10 +235,10 @@ public sealed class WinUiMigrationOperatorHandoffSignOffService : IWinUiMigratio
             realInputDisabled,
             productionCutoverCommandDisabled,
             request.FutureGuardedProductionCutoverImplementationRequired,
-            handoffPackageEvidenceId,
-            request.ReviewerName,
-            request.ReviewNote,
-            stopReason);
+            Sanitize(handoffPackageEvidenceId),
+            Sanitize(request.ReviewerName),
+            Sanitize(request.ReviewNote),
+            Sanitize(stopReason));
 
         var result = new WinUiMigrationOperatorHandoffSignOffResult(
             isSuccess,
