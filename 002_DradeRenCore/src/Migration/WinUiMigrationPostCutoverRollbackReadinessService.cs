@@ -1100,15 +1100,15 @@ public sealed class WinUiMigrationPostCutoverRollbackReadinessService : IWinUiMi
 
     /// <summary>
     /// Builds the evidence ID from all values in order. Each value is turned into invariant-culture
-    /// text, so booleans become "True" or "False" and null becomes an empty string. The texts are
-    /// joined with "\n" and hashed with SHA-256. Only the first 8 bytes of the hash are kept as 16
-    /// lowercase hex characters, so the ID is EvidenceIdPrefix plus 16 hex digits. Adding, removing
-    /// or reordering an argument changes every ID, and files saved before such a change will fail
-    /// the mismatch check on load.
+    /// text, so booleans become "True" or "False" and null becomes an empty string, and then
+    /// sanitized as the summary stores it. The texts are joined with "\n" and hashed with SHA-256.
+    /// Only the first 8 bytes of the hash are kept as 16 lowercase hex characters, so the ID is
+    /// EvidenceIdPrefix plus 16 hex digits. Adding, removing or reordering an argument changes
+    /// every ID, and files saved before such a change will fail the mismatch check on load.
     /// </summary>
     private static string CreateEvidenceId(params object?[] values)
     {
-        var input = string.Join("\n", values.Select(value => Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty));
+        var input = string.Join("\n", values.Select(value => Sanitize(Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty)));
         using var sha = SHA256.Create();
         var bytes = sha.ComputeHash(Encoding.UTF8.GetBytes(input));
         // With count 8, the SHA-256 digest yields a suffix of 16 hex characters. For example,
