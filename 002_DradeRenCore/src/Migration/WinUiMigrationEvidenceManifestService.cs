@@ -671,9 +671,9 @@ public sealed class WinUiMigrationEvidenceManifestService : IWinUiMigrationEvide
                 .Append(item.Key).Append('|')
                 .Append(item.Required).Append('|')
                 .Append(item.Satisfied).Append('|')
-                .Append(item.EvidencePath).Append('|')
-                .Append(item.EvidenceId).Append('|')
-                .Append(item.Note).Append('\n');
+                .Append(FormatValue(item.EvidencePath)).Append('|')
+                .Append(FormatValue(item.EvidenceId)).Append('|')
+                .Append(FormatValue(item.Note)).Append('\n');
         }
 
         // The ID keeps only the first 8 bytes of the SHA-256 hash as 16 lowercase hex characters.
@@ -701,8 +701,8 @@ public sealed class WinUiMigrationEvidenceManifestService : IWinUiMigrationEvide
 
     /// <summary>
     /// Sanitizing on write means a value containing a newline or tab reads back with spaces
-    /// instead. The EvidenceId recomputed on load then differs from one hashed over the unsanitized
-    /// in-memory value, and Load reports id-mismatch.
+    /// instead. BuildEvidenceId hashes the sanitized text, so the EvidenceId recomputed on load
+    /// still matches.
     /// </summary>
     private static string FormatValue(string value) => SanitizeValue(value ?? string.Empty);
 
