@@ -22,7 +22,8 @@ public class EnvironmentSmokeMatrixEvidenceFileServiceTests : IDisposable
         EnvironmentSmokeMatrixEvidenceFileService files = new(matrix);
         EnvironmentSmokeMatrixEvidence evidence = matrix.Evaluate(new[]
         {
-            new EnvironmentSmokeMatrixCase("dpi-150", "DPI 150%", "DPI", true, false, false, "not yet")
+            new EnvironmentSmokeMatrixCase("dpi-150", "DPI 150%", "DPI", true, false, false, "not yet"),
+            new EnvironmentSmokeMatrixCase("monitor-single", "Single monitor", "Monitor", true, true, false, "seen on\nthe main screen ")
         });
         EnvironmentSmokeMatrixEvidenceFileResult saved = files.Save(evidence, directory);
         Assert.True(saved.IsSuccess);

@@ -40,6 +40,41 @@ public sealed class MigrationEvidencePageViewModelTests : IDisposable
     }
 
     [Fact]
+    public void TextWithALineBreakOrOuterSpacesLoadsBackAsSaved()
+    {
+        const string Note = "reviewed\nby the operator";
+        const string Reviewer = "Operator ";
+        string Folder(string name) => Path.Combine(root, name);
+
+        viewModel.Save(InputItems(viewModel.CreateDefaultState(), "rollback-plan-review", "rollback-plan.md", Note), true, true, Folder("manifest"), overwrite: false);
+        viewModel.SaveOperatorHandoffSignOff(true, true, Folder("no-package"), Folder("sign-off"), false, true, true, true, Reviewer, Note);
+        viewModel.SaveReleaseReadinessReview(
+            true, true, Folder("sign-off"), Folder("release"), false,
+            "notes.md ", "notes-id", true, "rollback.md", "rollback-id", true, "installer.md", "installer-id", true, "instructions.md", "instructions-id", true,
+            true, Reviewer, Note);
+        viewModel.SavePostCutoverRollbackReadiness(
+            true, true, Folder("release"), Folder("rollback"), false,
+            "review.md ", "review-id", true, "smoke.md", "smoke-id", true, "command.md", "command-id", true, "runbook.md", "runbook-id", true,
+            "package.md", "package-id", true, "restored.md", "restored-id", true, "acceptance.md", "acceptance-id", true, "executable.md", "executable-id", true,
+            "Owner", true, true, "retention.md", "retention-id", true, Reviewer, Note);
+        viewModel.SaveFinalAudit(
+            Folder("machine"), Folder("release"), Folder("rollback"), Folder("audit"), false,
+            true, true, true, true, true, "pilot.md ", "pilot-id", true, "implementation.md", "implementation-id", true,
+            "archive.md", "archive-id", true, "user.md", "user-id", true, true, true, true, true, Reviewer, Note);
+
+        var manifest = viewModel.Load(Folder("manifest")).Result;
+        Assert.True(manifest.IsSuccess, manifest.StopReason);
+        var signOff = viewModel.LoadOperatorHandoffSignOff(Folder("sign-off")).OperatorHandoffSignOffResult!;
+        Assert.True(signOff.IsSuccess, signOff.StopReason);
+        var release = viewModel.LoadReleaseReadinessReview(Folder("release")).ReleaseReadinessReviewResult!;
+        Assert.True(release.IsSuccess, release.StopReason);
+        var rollback = viewModel.LoadPostCutoverRollbackReadiness(Folder("rollback")).PostCutoverRollbackReadinessResult!;
+        Assert.True(rollback.IsSuccess, rollback.StopReason);
+        var audit = viewModel.LoadFinalAudit(Folder("audit")).FinalAuditResult!;
+        Assert.True(audit.IsSuccess, audit.StopReason);
+    }
+
+    [Fact]
     public void ImportMarksEnvironmentSmokeMatrixSatisfiedFromItsEvidenceFolder()
     {
         var folder = Path.Combine(root, "environment");
@@ -70,11 +105,11 @@ public sealed class MigrationEvidencePageViewModelTests : IDisposable
     /// <summary>
     /// The default rows as the page sends them, with one row marked satisfied at the given path.
     /// </summary>
-    private static MigrationEvidenceInputItem[] InputItems(MigrationEvidencePageState state, string satisfiedKey, string evidencePath)
+    private static MigrationEvidenceInputItem[] InputItems(MigrationEvidencePageState state, string satisfiedKey, string evidencePath, string note = "reviewed")
     {
         return state.Manifest!.Items
             .Select(item => item.Key == satisfiedKey
-                ? new MigrationEvidenceInputItem(item.Key, true, true, evidencePath, satisfiedKey + "-id", "reviewed")
+                ? new MigrationEvidenceInputItem(item.Key, true, true, evidencePath, satisfiedKey + "-id", note)
                 : new MigrationEvidenceInputItem(item.Key, true, false, string.Empty, string.Empty, string.Empty))
             .ToArray();
     }
