@@ -8,7 +8,7 @@ using Microsoft.UI.Xaml.Media;
 namespace DradeRen.WinUI.Localization;
 
 /// <summary>
-/// Applies runtime translations for the P1 controls.
+/// Applies runtime translations to a window and the controls of its pages.
 /// </summary>
 internal static class LocalizationService
 {
