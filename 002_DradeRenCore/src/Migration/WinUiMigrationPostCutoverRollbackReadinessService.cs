@@ -149,9 +149,9 @@ public sealed class WinUiMigrationPostCutoverRollbackReadinessService : IWinUiMi
             // The first result exists only to produce the file contents, with zero bytes. The
             // result that is returned is rebuilt after writing so that BytesWritten holds the real
             // total size of both files.
-            var resultWithoutRows = FromRequest(request, isSuccess: true, createdDirectory, directoryPath, summaryPath, reviewPath, bytesWritten: 0);
-            File.WriteAllLines(summaryPath, BuildSummaryLines(resultWithoutRows), Encoding.UTF8);
-            File.WriteAllLines(reviewPath, BuildReviewLines(resultWithoutRows), Encoding.UTF8);
+            var evaluated = FromRequest(request, isSuccess: true, createdDirectory, directoryPath, summaryPath, reviewPath, bytesWritten: 0);
+            File.WriteAllLines(summaryPath, BuildSummaryLines(evaluated), Encoding.UTF8);
+            File.WriteAllLines(reviewPath, BuildReviewLines(evaluated), Encoding.UTF8);
 
             return FromRequest(request, isSuccess: true, createdDirectory, directoryPath, summaryPath, reviewPath, GetTotalBytes(summaryPath, reviewPath));
         }
