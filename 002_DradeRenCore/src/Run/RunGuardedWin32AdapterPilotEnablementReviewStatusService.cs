@@ -20,8 +20,8 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
         // These four flags are read straight from the final switch evidence, even though
         // HasReadyPilotFinalSwitch also checks implemented and approved. They stay separate so the
         // checklist and stop reason can say which one is missing.
-        var guardedWin32AdapterImplemented = pilotFinalSwitchEvidence?.FinalSwitchImplemented == true;
-        var guardedWin32AdapterApproved = pilotFinalSwitchEvidence?.FinalSwitchApproved == true;
+        var finalEnablementSwitchImplemented = pilotFinalSwitchEvidence?.FinalSwitchImplemented == true;
+        var finalEnablementSwitchApproved = pilotFinalSwitchEvidence?.FinalSwitchApproved == true;
         var rollbackPlanArchived = pilotFinalSwitchEvidence?.RollbackPlanArchived == true;
         var operatorConfirmationArchived = pilotFinalSwitchEvidence?.OperatorConfirmationArchived == true;
         // Each comparison must be false, not merely not true. A null switch or result makes the
@@ -44,8 +44,8 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
             realExecutionResult,
             pilotContractReady,
             pilotFinalSwitchReady,
-            guardedWin32AdapterImplemented,
-            guardedWin32AdapterApproved,
+            finalEnablementSwitchImplemented,
+            finalEnablementSwitchApproved,
             rollbackPlanArchived,
             operatorConfirmationArchived,
             realInputDisabled,
@@ -61,8 +61,8 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
             pilotFinalSwitchEvidence,
             pilotContractReady,
             pilotFinalSwitchReady,
-            guardedWin32AdapterImplemented,
-            guardedWin32AdapterApproved,
+            finalEnablementSwitchImplemented,
+            finalEnablementSwitchApproved,
             rollbackPlanArchived,
             operatorConfirmationArchived,
             realInputDisabled,
@@ -83,8 +83,8 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
             pilotFinalSwitchReady,
             pilotFinalSwitchEvidence?.EvidenceId ?? string.Empty,
             pilotFinalSwitchEvidence?.StopReason ?? string.Empty,
-            guardedWin32AdapterImplemented,
-            guardedWin32AdapterApproved,
+            finalEnablementSwitchImplemented,
+            finalEnablementSwitchApproved,
             rollbackPlanArchived,
             operatorConfirmationArchived,
             realInputDisabled,
@@ -107,8 +107,8 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
         RunRealExecutionResult? realExecutionResult,
         bool pilotContractReady,
         bool pilotFinalSwitchReady,
-        bool guardedWin32AdapterImplemented,
-        bool guardedWin32AdapterApproved,
+        bool finalEnablementSwitchImplemented,
+        bool finalEnablementSwitchApproved,
         bool rollbackPlanArchived,
         bool operatorConfirmationArchived,
         bool realInputDisabled,
@@ -157,12 +157,12 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
 
         // This reuses the final-switch-missing code from the null-evidence case, so that code
         // alone does not tell a missing evidence object from an unimplemented switch.
-        if (!guardedWin32AdapterImplemented)
+        if (!finalEnablementSwitchImplemented)
         {
             return "run-guarded-win32-adapter-pilot-enablement-review-status-final-switch-missing";
         }
 
-        if (!guardedWin32AdapterApproved)
+        if (!finalEnablementSwitchApproved)
         {
             return "run-guarded-win32-adapter-pilot-enablement-review-status-final-switch-approval-missing";
         }
@@ -197,8 +197,8 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
         RunGuardedWin32AdapterPilotFinalSwitchEvidence? pilotFinalSwitchEvidence,
         bool pilotContractReady,
         bool pilotFinalSwitchReady,
-        bool guardedWin32AdapterImplemented,
-        bool guardedWin32AdapterApproved,
+        bool finalEnablementSwitchImplemented,
+        bool finalEnablementSwitchApproved,
         bool rollbackPlanArchived,
         bool operatorConfirmationArchived,
         bool realInputDisabled,
@@ -217,8 +217,8 @@ public sealed class RunGuardedWin32AdapterPilotEnablementReviewStatusService :
             $"Pilot final switch: {(pilotFinalSwitchReady ? "Ready" : "Blocked")}",
             $"Pilot final switch evidence ID: {FormatUnknown(pilotFinalSwitchEvidence?.EvidenceId ?? string.Empty)}",
             $"Pilot final switch stop reason: {FormatUnknown(pilotFinalSwitchEvidence?.StopReason ?? string.Empty)}",
-            $"Final enablement switch: {(guardedWin32AdapterImplemented ? "Implemented" : "Missing")}",
-            $"Final enablement approval: {(guardedWin32AdapterApproved ? "Ready" : "Blocked")}",
+            $"Final enablement switch: {(finalEnablementSwitchImplemented ? "Implemented" : "Missing")}",
+            $"Final enablement approval: {(finalEnablementSwitchApproved ? "Ready" : "Blocked")}",
             $"Rollback archive: {(rollbackPlanArchived ? "Ready" : "Missing")}",
             $"Operator confirmation archive: {(operatorConfirmationArchived ? "Ready" : "Missing")}",
             $"Real input: {(realInputDisabled ? "Disabled" : "Enabled")}",

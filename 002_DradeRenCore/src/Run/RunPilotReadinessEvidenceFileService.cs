@@ -341,7 +341,7 @@ public sealed class RunPilotReadinessEvidenceFileService : IRunPilotReadinessEvi
     /// </summary>
     private static IReadOnlyList<string> BuildReviewLines(RunPilotReadinessEvidence evidence)
     {
-        var lines = new List<string>
+        return new List<string>
         {
             ReviewHeader,
             ReviewColumnHeader,
@@ -361,8 +361,6 @@ public sealed class RunPilotReadinessEvidenceFileService : IRunPilotReadinessEvi
             FormatReviewRow("start-disabled", !evidence.WinUiStartCommandCanExecute, true, evidence.EvidenceId, "WinUI start command remains disabled."),
             FormatReviewRow("real-input-disabled", evidence.WinUiRealInputMustRemainDisabled, true, evidence.EvidenceId, "Real input remains disabled.")
         };
-
-        return lines;
     }
 
     private static SummaryReadResult ReadSummary(string summaryPath)

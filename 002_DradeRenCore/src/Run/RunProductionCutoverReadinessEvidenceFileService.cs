@@ -258,13 +258,12 @@ public sealed class RunProductionCutoverReadinessEvidenceFileService
                     "run-production-cutover-readiness-evidence-summary-invalid");
             }
 
-            var parsedEvidence = evidence;
             // The indexer cannot throw, because ReadReview already required this row. Only this
             // row's EvidenceId is compared, since the other rows carry the IDs of the bundles they
             // refer to.
             var summaryReviewRow = reviewResult.Rows["production-cutover-readiness"];
             // The comparison is ordinal, so IDs that differ only in case count as a mismatch.
-            if (!string.Equals(summaryReviewRow.EvidenceId, parsedEvidence.EvidenceId, StringComparison.Ordinal))
+            if (!string.Equals(summaryReviewRow.EvidenceId, evidence.EvidenceId, StringComparison.Ordinal))
             {
                 return Failure(
                     directoryPath,
@@ -274,7 +273,7 @@ public sealed class RunProductionCutoverReadinessEvidenceFileService
                     "run-production-cutover-readiness-evidence-id-mismatch");
             }
 
-            if (!ReviewStateMatches(reviewResult.Rows, parsedEvidence))
+            if (!ReviewStateMatches(reviewResult.Rows, evidence))
             {
                 return Failure(
                     directoryPath,
@@ -291,8 +290,8 @@ public sealed class RunProductionCutoverReadinessEvidenceFileService
                 summaryPath: summaryPath,
                 reviewPath: reviewPath,
                 bytesWritten: GetTotalBytes(summaryPath, reviewPath),
-                evidence: parsedEvidence,
-                evidenceId: parsedEvidence.EvidenceId,
+                evidence: evidence,
+                evidenceId: evidence.EvidenceId,
                 message: "Production cutover readiness evidence files were loaded.",
                 stopReason: string.Empty);
         }
