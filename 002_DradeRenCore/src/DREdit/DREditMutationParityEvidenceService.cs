@@ -177,9 +177,9 @@ public sealed class DREditMutationParityEvidenceService : IDREditMutationParityE
         Dictionary<string, DREditSampleSlot> proposedSlots = BuildImageSlotMap(proposedEvidence);
         string selectedSlotIdentity = CreateSlotIdentity(mutation.GroupId, mutation.SlotId);
         List<string> actualChangedSlotKeys = new();
-        // Despite its name, this set holds every slot key that actually changed. The selected slot
-        // is then checked against it, and any other member counts as unexpected.
-        HashSet<string> expectedChangedSlotKeys = new(StringComparer.Ordinal);
+        // Every slot key that actually changed. The selected slot is then checked against it, and
+        // any other member counts as unexpected.
+        HashSet<string> changedSlotIdentities = new(StringComparer.Ordinal);
         int comparedImageSlotCount = 0;
 
         // Iteration sorts keys ordinally, so the changed-slot label lists and the counts hashed
@@ -194,7 +194,7 @@ public sealed class DREditMutationParityEvidenceService : IDREditMutationParityE
                 continue;
             }
 
-            expectedChangedSlotKeys.Add(originalEntry.Key);
+            changedSlotIdentities.Add(originalEntry.Key);
             actualChangedSlotKeys.Add(FormatSlotLabel(originalEntry.Value));
         }
 
@@ -208,24 +208,24 @@ public sealed class DREditMutationParityEvidenceService : IDREditMutationParityE
             }
 
             comparedImageSlotCount++;
-            expectedChangedSlotKeys.Add(proposedEntry.Key);
+            changedSlotIdentities.Add(proposedEntry.Key);
             actualChangedSlotKeys.Add(FormatSlotLabel(proposedEntry.Value));
         }
 
         List<string> unexpectedChangedSlotKeys = new();
-        foreach (KeyValuePair<string, DREditSampleSlot> originalEntry in originalSlots
+        foreach (KeyValuePair<string, DREditSampleSlot> slotEntry in originalSlots
                      .Concat(proposedSlots.Where(item => !originalSlots.ContainsKey(item.Key)))
                      .OrderBy(item => item.Key, StringComparer.Ordinal))
         {
-            if (expectedChangedSlotKeys.Contains(originalEntry.Key) &&
-                !string.Equals(originalEntry.Key, selectedSlotIdentity, StringComparison.Ordinal))
+            if (changedSlotIdentities.Contains(slotEntry.Key) &&
+                !string.Equals(slotEntry.Key, selectedSlotIdentity, StringComparison.Ordinal))
             {
-                unexpectedChangedSlotKeys.Add(FormatSlotLabel(originalEntry.Value));
+                unexpectedChangedSlotKeys.Add(FormatSlotLabel(slotEntry.Value));
             }
         }
 
-        bool selectedSlotChanged = expectedChangedSlotKeys.Contains(selectedSlotIdentity);
-        int changedSlotCount = expectedChangedSlotKeys.Count;
+        bool selectedSlotChanged = changedSlotIdentities.Contains(selectedSlotIdentity);
+        int changedSlotCount = changedSlotIdentities.Count;
         int unexpectedChangedSlotCount = unexpectedChangedSlotKeys.Count;
         // Clamped at zero so the unchanged count can never go negative. Example: 5 compared, 1
         // changed gives 4.

@@ -216,7 +216,7 @@ namespace DradeRen.Core.DREdit
             var knownGroupCount = 0;
             var unknownRecordCount = 0;
             var invalidRecordCount = 0;
-            var stopReason = string.Empty;
+            var invalidReason = string.Empty;
             var offset = 0;
 
             // A record is an 8-byte header (group id, then length, both big-endian) followed by
@@ -227,7 +227,7 @@ namespace DradeRen.Core.DREdit
                 if (!CanReadRecordHeader(data, offset))
                 {
                     invalidRecordCount++;
-                    stopReason = "The DREdit sample file ended inside a record header.";
+                    invalidReason = "The DREdit sample file ended inside a record header.";
                     break;
                 }
 
@@ -241,7 +241,7 @@ namespace DradeRen.Core.DREdit
                 if (!IsValidRecordLength(data, offset, groupLength))
                 {
                     invalidRecordCount++;
-                    stopReason = $"The DREdit sample group {groupId} has an invalid length.";
+                    invalidReason = $"The DREdit sample group {groupId} has an invalid length.";
                     break;
                 }
 
@@ -264,7 +264,7 @@ namespace DradeRen.Core.DREdit
                         slots,
                         ref unknownRecordCount,
                         ref invalidRecordCount,
-                        out stopReason))
+                        out invalidReason))
                 {
                     break;
                 }
@@ -277,8 +277,8 @@ namespace DradeRen.Core.DREdit
             // Success depends only on invalid records. Unknown groups, unknown slots and zero
             // slots still count as success, and an empty file succeeds with 0 slots.
             var isSuccess = invalidRecordCount == 0;
-            var errorCode = isSuccess ? string.Empty : "dredit-sample-parse-failed";
-            var message = BuildMessage(isSuccess, slots.Count, imageCount, stopReason, usedLastGood);
+            var stopReason = isSuccess ? string.Empty : "dredit-sample-parse-failed";
+            var message = BuildMessage(isSuccess, slots.Count, imageCount, invalidReason, usedLastGood);
 
             return new DREditSampleEvidence(
                 isSuccess,
@@ -294,7 +294,7 @@ namespace DradeRen.Core.DREdit
                 unknownRecordCount,
                 invalidRecordCount,
                 CreateEvidenceId(data, slots.Count, invalidRecordCount),
-                errorCode,
+                stopReason,
                 slots,
                 data);
         }

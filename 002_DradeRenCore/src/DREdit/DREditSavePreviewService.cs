@@ -281,7 +281,7 @@ public sealed class DREditSavePreviewService : IDREditSavePreviewService
         if (proposed.Length > original.Length)
         {
             addedByteCount = proposed.Length - original.Length;
-            // Added bytes have no original value, so OriginalValue is 0 with OriginalPresent
+            // Added bytes have no original value, so OriginalByte is 0 with HasOriginalByte
             // false. Read the presence flags rather than the 0 value.
             for (int offset = original.Length; offset < proposed.Length; offset++)
             {
@@ -297,7 +297,7 @@ public sealed class DREditSavePreviewService : IDREditSavePreviewService
         else if (original.Length > proposed.Length)
         {
             removedByteCount = original.Length - proposed.Length;
-            // Removed bytes have no proposed value, so ProposedValue is 0 with ProposedPresent
+            // Removed bytes have no proposed value, so ProposedByte is 0 with HasProposedByte
             // false.
             for (int offset = proposed.Length; offset < original.Length; offset++)
             {

@@ -190,13 +190,13 @@ public sealed class DREditSlotMutationService : IDREditSlotMutationService
         // Offsets are found again by walking the raw bytes instead of being taken from the
         // evidence. An empty location reason means the walk ended cleanly without a match
         // ("slot-missing"). A non-empty reason means the structure was broken ("slot-invalid").
-        if (!TryLocateSlot(originalBytes, request.GroupId, request.SlotId, out SlotLocation slotLocation, out string location))
+        if (!TryLocateSlot(originalBytes, request.GroupId, request.SlotId, out SlotLocation slotLocation, out string locateFailureReason))
         {
             return CreateResult(
                 false,
-                string.IsNullOrWhiteSpace(location)
+                string.IsNullOrWhiteSpace(locateFailureReason)
                     ? "The selected DREdit sample slot could not be located in the source bytes."
-                    : location,
+                    : locateFailureReason,
                 selectedSlot.GroupId,
                 selectedSlot.GroupName,
                 selectedSlot.SlotId,
@@ -208,7 +208,7 @@ public sealed class DREditSlotMutationService : IDREditSlotMutationService
                 evidence.EvidenceId,
                 string.Empty,
                 Array.Empty<byte>(),
-                string.IsNullOrWhiteSpace(location)
+                string.IsNullOrWhiteSpace(locateFailureReason)
                     ? "dredit-slot-mutation-slot-missing"
                     : "dredit-slot-mutation-slot-invalid");
         }

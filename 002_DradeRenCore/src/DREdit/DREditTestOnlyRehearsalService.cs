@@ -268,8 +268,8 @@ public sealed class DREditTestOnlyRehearsalService : IDREditTestOnlyRehearsalSer
         }
 
         // Evidence is built from the in-memory original bytes, labelled with the temp destination
-        // path. The false flag marks it as not a last-good load, which matches the check made at
-        // line 85.
+        // path. The false flag marks it as not a last-good load, which matches the .lastgood check
+        // made before the copy.
         var destinationEvidence = sampleEvidenceService.BuildEvidenceFromBytes(
             originalBytes,
             destinationPath,
