@@ -373,16 +373,16 @@ public sealed class WinUiMigrationEvidenceGapReportService : IWinUiMigrationEvid
 
         using var sha256 = System.Security.Cryptography.SHA256.Create();
         var hash = sha256.ComputeHash(System.Text.Encoding.UTF8.GetBytes(builder.ToString()));
-        var builder16 = new System.Text.StringBuilder(16);
+        var hex = new System.Text.StringBuilder(16);
         // Only the first 8 bytes of the SHA-256 digest are kept, giving 16 lowercase hex
         // characters after the prefix, for example "winui3-migration-gap-report-" followed by
         // "3fa9...", 16 characters in all.
         for (var index = 0; index < 8; index++)
         {
-            builder16.Append(hash[index].ToString("x2", System.Globalization.CultureInfo.InvariantCulture));
+            hex.Append(hash[index].ToString("x2", System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        return EvidenceIdPrefix + builder16;
+        return EvidenceIdPrefix + hex;
     }
 
     private static string FormatBoolean(bool value)

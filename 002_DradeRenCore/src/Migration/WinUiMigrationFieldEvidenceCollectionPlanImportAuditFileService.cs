@@ -475,7 +475,7 @@ public sealed class WinUiMigrationFieldEvidenceCollectionPlanImportAuditFileServ
         // A successful import must have applied at least one item, have no loadable failures and
         // carry an empty stop reason; for example applied 3 and failed 0 with no stop reason
         // passes, applied 0 does not.
-        var hasInvalidStopReason = importSucceeded
+        var invalidSuccessClaim = importSucceeded
             && (!(appliedItemCount != 0 && loadableFailedItemCount == 0)
                 || !string.IsNullOrWhiteSpace(readStopReason));
 
@@ -488,7 +488,7 @@ public sealed class WinUiMigrationFieldEvidenceCollectionPlanImportAuditFileServ
             || loadableImportedItemCount > loadableAttemptedItemCount
             || loadableFailedItemCount > loadableAttemptedItemCount
             || (canEnterFieldAcceptance && !importSucceeded)
-            || hasInvalidStopReason)
+            || invalidSuccessClaim)
         {
             message = "WinUI 3 field evidence plan import audit summary does not match review rows.";
             stopReason = "winui3-field-evidence-plan-import-audit-state-mismatch";
