@@ -113,8 +113,7 @@ public sealed partial class DREditPage : Page
     /// </summary>
     private void LoadSampleEvidence()
     {
-        var sampleIndex = GetSelectedSampleIndex();
-        var loadResult = viewModel.LoadSampleEvidence(sampleIndex);
+        var loadResult = viewModel.LoadSampleEvidence(GetSelectedSampleIndex());
         var evidence = loadResult.Evidence;
         var savePreview = loadResult.SavePreview;
         currentEvidence = evidence;
@@ -1812,21 +1811,21 @@ public sealed partial class DREditPage : Page
         var failures = new List<string>();
         var checks = 0;
 
-        Require("OpenSampleButton", OpenSampleButton, ref checks, failures);
-        Require("ProductionSaveButton", ProductionSaveButton, ref checks, failures);
-        Require("TestOnlyRehearsalButton", TestOnlyRehearsalButton, ref checks, failures);
-        RequireCheckBox("ExecuteWriteCheckBox", ExecuteWriteCheckBox, ref checks, failures);
+        RequireDisabled("OpenSampleButton", OpenSampleButton, ref checks, failures);
+        RequireDisabled("ProductionSaveButton", ProductionSaveButton, ref checks, failures);
+        RequireDisabled("TestOnlyRehearsalButton", TestOnlyRehearsalButton, ref checks, failures);
+        RequireCheckBoxDisabled("ExecuteWriteCheckBox", ExecuteWriteCheckBox, ref checks, failures);
         RequireCheckBoxUnchecked("ExecuteWriteCheckBox", ExecuteWriteCheckBox, ref checks, failures);
         RequireContent("ExecuteWriteCheckBox", ExecuteWriteCheckBox, "Production write disabled", ref checks, failures);
-        RequireCheckBox("CutoverEvidenceIdsCheckBox", CutoverEvidenceIdsCheckBox, ref checks, failures);
+        RequireCheckBoxDisabled("CutoverEvidenceIdsCheckBox", CutoverEvidenceIdsCheckBox, ref checks, failures);
         RequireCheckBoxUnchecked("CutoverEvidenceIdsCheckBox", CutoverEvidenceIdsCheckBox, ref checks, failures);
-        RequireCheckBox("CutoverBackupPathCheckBox", CutoverBackupPathCheckBox, ref checks, failures);
+        RequireCheckBoxDisabled("CutoverBackupPathCheckBox", CutoverBackupPathCheckBox, ref checks, failures);
         RequireCheckBoxUnchecked("CutoverBackupPathCheckBox", CutoverBackupPathCheckBox, ref checks, failures);
-        RequireCheckBox("CutoverRestorePreviewCheckBox", CutoverRestorePreviewCheckBox, ref checks, failures);
+        RequireCheckBoxDisabled("CutoverRestorePreviewCheckBox", CutoverRestorePreviewCheckBox, ref checks, failures);
         RequireCheckBoxUnchecked("CutoverRestorePreviewCheckBox", CutoverRestorePreviewCheckBox, ref checks, failures);
-        RequireCheckBox("CutoverSampleAllowlistCheckBox", CutoverSampleAllowlistCheckBox, ref checks, failures);
+        RequireCheckBoxDisabled("CutoverSampleAllowlistCheckBox", CutoverSampleAllowlistCheckBox, ref checks, failures);
         RequireCheckBoxUnchecked("CutoverSampleAllowlistCheckBox", CutoverSampleAllowlistCheckBox, ref checks, failures);
-        RequireCheckBox("CutoverOperatorConfirmCheckBox", CutoverOperatorConfirmCheckBox, ref checks, failures);
+        RequireCheckBoxDisabled("CutoverOperatorConfirmCheckBox", CutoverOperatorConfirmCheckBox, ref checks, failures);
         RequireCheckBoxUnchecked("CutoverOperatorConfirmCheckBox", CutoverOperatorConfirmCheckBox, ref checks, failures);
         RequireInfoBar("DREditInfoBar", DREditInfoBar, "DREdit", ref checks, failures);
         RequireSelected("SampleIndexComboBox", SampleIndexComboBox, ref checks, failures);
@@ -1927,10 +1926,7 @@ public sealed partial class DREditPage : Page
               + comparison.NormalizedSampleIndex.ToString(CultureInfo.InvariantCulture);
     }
 
-    /// <summary>
-    /// Despite its name, this check only verifies that the button is disabled.
-    /// </summary>
-    private void Require(string name, Button button, ref int checks, List<string> failures)
+    private void RequireDisabled(string name, Button button, ref int checks, List<string> failures)
     {
         checks++;
         if (button.IsEnabled)
@@ -1939,7 +1935,7 @@ public sealed partial class DREditPage : Page
         }
     }
 
-    private void RequireCheckBox(string name, CheckBox checkBox, ref int checks, List<string> failures)
+    private void RequireCheckBoxDisabled(string name, CheckBox checkBox, ref int checks, List<string> failures)
     {
         checks++;
         if (checkBox.IsEnabled)

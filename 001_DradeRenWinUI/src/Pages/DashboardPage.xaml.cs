@@ -302,7 +302,7 @@ public sealed partial class DashboardPage : Page
 
     private static void ExpectAnyContains(string name, TextBlock textBlock, string[] expectedValues, List<string> failures, ref int checks)
     {
-        // Counted once no matmatter how many alternatives are given. The first match returns early
+        // Counted once no matter how many alternatives are given. The first match returns early
         // and records nothing.
         checks++;
         foreach (var expected in expectedValues)

@@ -81,10 +81,7 @@ public sealed partial class DiagnosticsPage : Page
 
     private void RunProbe()
     {
-        DiagnosticsPageState state = viewModel.RunProbe(
-            GetSelectedExportFormat());
-
-        ApplyState(state);
+        ApplyState(viewModel.RunProbe(GetSelectedExportFormat()));
     }
 
     /// <summary>

@@ -141,8 +141,7 @@ public sealed partial class LineFriendsPage : Page
 
     private void RunDryRun()
     {
-        var state = viewModel.RunDryRun();
-        ApplyState(state);
+        ApplyState(viewModel.RunDryRun());
         // ApplyState sets the capture buttons from the state snapshot; this recomputes them from
         // the live view model so both sources agree.
         UpdateCaptureEvidenceCommandState();

@@ -278,8 +278,8 @@ public sealed partial class ScreenSettingsPage : Page
         RequireInfoBarMessage("BoundsInfoBar", BoundsInfoBar);
         RequireInfoBarTitle("EnvironmentMatrixInfoBar", EnvironmentMatrixInfoBar, "Environment smoke matrix");
         RequireInfoBarMessage("EnvironmentMatrixInfoBar", EnvironmentMatrixInfoBar);
-        RequireTextBlockContains("DesktopBoundsText", DesktopBoundsText);
-        RequireTextBlockContains("MouseSafetyText", MouseSafetyText);
+        RequireTextBlockText("DesktopBoundsText", DesktopBoundsText);
+        RequireTextBlockText("MouseSafetyText", MouseSafetyText);
         RequireTextContains("ScreenReadinessText", ScreenReadinessText, "Evidence:");
         RequireTextContains("ScreenReadinessText", ScreenReadinessText, "Desktop bounds:");
         RequireTextContains("ScreenReadinessText", ScreenReadinessText, "Mouse safety:");
@@ -357,7 +357,7 @@ public sealed partial class ScreenSettingsPage : Page
         RequireCheckBoxDefault("WinUiRouteSmokePassedCheckBox", WinUiRouteSmokePassedCheckBox);
         RequireCheckBoxDefault("WinUiRouteSmokeSkippedCheckBox", WinUiRouteSmokeSkippedCheckBox);
         RequireTextBoxEmpty("WinUiRouteSmokeNoteTextBox", WinUiRouteSmokeNoteTextBox);
-        RequireEvidenceCoordinator();
+        RequireStateLoaded();
         RequireEnvironmentMatrixLoaded();
         RequireEnvironmentMatrixGateStaysClosed();
         RequireEnvironmentMatrixIncomplete();
@@ -407,7 +407,7 @@ public sealed partial class ScreenSettingsPage : Page
             }
         }
 
-        void RequireTextBlockContains(string name, TextBlock textBlock)
+        void RequireTextBlockText(string name, TextBlock textBlock)
         {
             checks++;
             if (string.IsNullOrWhiteSpace(textBlock.Text))
@@ -455,7 +455,7 @@ public sealed partial class ScreenSettingsPage : Page
             }
         }
 
-        void RequireEvidenceCoordinator()
+        void RequireStateLoaded()
         {
             checks++;
             if (currentState is null)
