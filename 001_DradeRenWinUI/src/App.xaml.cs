@@ -78,8 +78,7 @@ namespace DradeRen.WinUI
                 {
                     // The smoke run replaces normal activation and its result becomes the exit
                     // code; the return is never reached.
-                    int exitCode = WinUISmokeTest.Run((MainWindow)window, options);
-                    Environment.Exit(exitCode);
+                    Environment.Exit(WinUISmokeTest.Run((MainWindow)window, options));
                     return;
                 }
 

@@ -343,8 +343,8 @@ public sealed partial class MainWindow : Window
         // This passes when both sides are null. The line above reports that case separately.
         Check(ShellNavigation.SelectedItem as ListViewItem == defaultNavigationItem, "Shell navigation did not select Run by default.", failures, ref checks);
         Check(ShellFrame.CurrentSourcePageType == typeof(DradeRen.WinUI.Pages.RunPage), "Shell did not open on the Run operator console by default.", failures, ref checks);
-        var dashboardTag = DashboardNavigationItem?.Content as string;
-        Check(dashboardTag != null && dashboardTag.Equals("Status", StringComparison.Ordinal), "Dashboard route was not demoted to Status review surface.", failures, ref checks);
+        var dashboardLabel = DashboardNavigationItem?.Content as string;
+        Check(dashboardLabel != null && dashboardLabel.Equals("Status", StringComparison.Ordinal), "Dashboard route was not demoted to Status review surface.", failures, ref checks);
         // The margin values must match the Frame margin in XAML: 22, 20, 26, 20.
         Check(ShellFrame.Margin.Left == 22 && ShellFrame.Margin.Top == 20 && ShellFrame.Margin.Right == 26 && ShellFrame.Margin.Bottom == 20, "Shell content margin changed from the MUJI operator console layout.", failures, ref checks);
 
@@ -508,9 +508,9 @@ public sealed partial class MainWindow : Window
             return runPage.RunSmokeSurfaceCheck();
         }
 
-        if (ShellFrame.Content is DradeRen.WinUI.Pages.LineFriendsPage classificationPage)
+        if (ShellFrame.Content is DradeRen.WinUI.Pages.LineFriendsPage lineFriendsPage)
         {
-            return classificationPage.RunSmokeSurfaceCheck();
+            return lineFriendsPage.RunSmokeSurfaceCheck();
         }
 
         if (ShellFrame.Content is DradeRen.WinUI.Pages.DREditPage drEditPage)

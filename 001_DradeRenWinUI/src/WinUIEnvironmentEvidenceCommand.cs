@@ -199,8 +199,8 @@ internal static class WinUIEnvironmentEvidenceCommand
                 "No current-machine environment probe was available.");
         }
 
-        var matrix = new EnvironmentSmokeMatrixEvidenceService();
-        var fileService = new EnvironmentSmokeMatrixEvidenceFileService(matrix);
+        var matrixService = new EnvironmentSmokeMatrixEvidenceService();
+        var fileService = new EnvironmentSmokeMatrixEvidenceFileService(matrixService);
         // A blank or whitespace-only directory falls back to the file service default; a given
         // path is trimmed.
         string resolvedDirectory = string.IsNullOrWhiteSpace(environmentEvidenceDirectory)
@@ -260,7 +260,7 @@ internal static class WinUIEnvironmentEvidenceCommand
             observation,
             markWinUiRouteSmoke);
         // Evaluated with neither the capture gate nor the input gate requested.
-        EnvironmentSmokeMatrixEvidence evidence = matrix.Evaluate(
+        EnvironmentSmokeMatrixEvidence evidence = matrixService.Evaluate(
             prefilledCases,
             captureGateRequested: false,
             inputGateRequested: false);

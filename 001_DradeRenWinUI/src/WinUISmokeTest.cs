@@ -38,8 +38,7 @@ internal static class WinUISmokeTest
 {
     public static bool TryParse(string launchArguments, out WinUISmokeTestOptions options)
     {
-        IReadOnlyList<string> arguments = SplitArguments(launchArguments);
-        return TryParse(arguments, out options);
+        return TryParse(SplitArguments(launchArguments), out options);
     }
 
     public static bool TryParseCommandLine(out WinUISmokeTestOptions options)

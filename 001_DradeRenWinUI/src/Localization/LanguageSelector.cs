@@ -35,8 +35,7 @@ internal static class LanguageSelector
 
     private static bool IsDisabledByEnvironment()
     {
-        string? value = System.Environment.GetEnvironmentVariable(DisableLocalizationEnvironmentVariable);
-        return IsTruthy(value);
+        return IsTruthy(System.Environment.GetEnvironmentVariable(DisableLocalizationEnvironmentVariable));
     }
 
     /// <summary>

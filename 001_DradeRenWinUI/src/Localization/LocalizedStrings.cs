@@ -111,12 +111,12 @@ internal static class LocalizedStrings
 
     private static string GetResourceBaseName()
     {
-        string tail = typeof(LocalizedStrings).Namespace ?? string.Empty;
+        string localizationNamespace = typeof(LocalizedStrings).Namespace ?? string.Empty;
         // Strips the trailing ".Localization" from this namespace, so the resources resolve at
         // DradeRen.WinUI.Resources.Strings.
-        string rootNamespace = tail.EndsWith(LocalizationNamespaceTail, StringComparison.Ordinal)
-            ? tail[..^LocalizationNamespaceTail.Length]
-            : tail;
+        string rootNamespace = localizationNamespace.EndsWith(LocalizationNamespaceTail, StringComparison.Ordinal)
+            ? localizationNamespace[..^LocalizationNamespaceTail.Length]
+            : localizationNamespace;
         return rootNamespace + ".Resources.Strings";
     }
 

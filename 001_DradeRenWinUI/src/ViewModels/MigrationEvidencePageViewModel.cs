@@ -210,9 +210,8 @@ internal sealed class MigrationEvidencePageViewModel
 
     public MigrationEvidencePageState CreateDefaultState()
     {
-        var manifest = manifestService.CreateDefaultManifest();
         return BuildState(
-            manifest,
+            manifestService.CreateDefaultManifest(),
             operationName: "Evaluate");
     }
 
