@@ -3,7 +3,7 @@ using DradeRen.Core.Automation;
 namespace DradeRen.Core.Screen;
 
 /// <summary>
-/// First-stage screen evidence service.
+/// Screen evidence service.
 /// Captures image bytes for validated target bounds; it does not store them.
 /// </summary>
 public sealed class SafeScreenCaptureEvidenceService : IScreenCaptureEvidenceService

@@ -51,13 +51,13 @@ public sealed class RobotSettingsSaveCutoverApprovalService : IRobotSettingsSave
         IReadOnlyDictionary<string, string> currentValues = loadResult?.Values
             ?? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         IReadOnlyList<RobotSettingsSaveChange> changes = BuildChanges(currentValues, request.ProposedValues);
-        string evidenceIdForBackup = readinessEvidence?.EvidenceId ?? string.Empty;
+        string readinessEvidenceId = readinessEvidence?.EvidenceId ?? string.Empty;
 
         // The readiness evidence must itself have seen a save rejected as read-only and must carry
         // an id, which is also echoed as ReadinessEvidenceId.
         bool readinessPassed = readinessEvidence?.IsReady == true
             && readinessEvidence.IsReadOnlySaveBlocked
-            && HasText(evidenceIdForBackup);
+            && HasText(readinessEvidenceId);
         bool loadPassed = loadResult?.IsSuccess ?? false;
         string settingsFilePath = GetValue(currentValues, "Settings.FilePath");
         // The file counts as existing only when Settings.FileExists equals "True", ignoring case.
@@ -82,7 +82,7 @@ public sealed class RobotSettingsSaveCutoverApprovalService : IRobotSettingsSave
         int unsupportedChangeCount = changes.Count(change => !change.IsAllowed);
         bool hasChanges = changeCount > 0;
         bool diffVisible = request.DiffVisible;
-        bool evidenceIdsVisible = request.EvidenceIdsVisible && HasText(evidenceIdForBackup);
+        bool evidenceIdsVisible = request.EvidenceIdsVisible && HasText(readinessEvidenceId);
         bool backupPlanReady = request.BackupPreviewVisible && HasText(backupPath);
         bool rollbackPlanReady = request.RollbackPreviewVisible && HasText(rollbackPreviewPath);
         bool manualConfirmationMatches = string.Equals(
@@ -110,7 +110,7 @@ public sealed class RobotSettingsSaveCutoverApprovalService : IRobotSettingsSave
         string evidenceId = CreateEvidenceId(
             canApproveCutover,
             stopReason,
-            evidenceIdForBackup,
+            readinessEvidenceId,
             settingsFilePath,
             backupPath,
             rollbackPreviewPath,
@@ -133,7 +133,7 @@ public sealed class RobotSettingsSaveCutoverApprovalService : IRobotSettingsSave
             winUiSaveCommandCanExecute: false,
             requiresFutureProductionWriteSwitch: true,
             message,
-            evidenceIdForBackup,
+            readinessEvidenceId,
             settingsFilePath,
             backupPath,
             rollbackPreviewPath,
